@@ -1,0 +1,8 @@
+namespace RALLAREX.OBRORO.Core.Models.Packets
+{
+    public enum AckRequestResponseType
+    {
+        ACK,
+        NACK
+    }
+}

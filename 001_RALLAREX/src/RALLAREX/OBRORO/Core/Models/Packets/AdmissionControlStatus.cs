@@ -1,0 +1,10 @@
+namespace RALLAREX.OBRORO.Core.Models.Packets
+{
+    public enum AdmissionControlStatus
+    {
+        AdmissionGranted,
+        AdmissionDenied,
+        UpdateRequired,
+        DisableOBROROApp
+    }
+}

@@ -1,0 +1,8 @@
+namespace RALLAREX.OBRORO.Core.Models.Packets
+{
+    public enum CallOfferResponseType
+    {
+        Accept,
+        Decline
+    }
+}

@@ -1,0 +1,9 @@
+namespace RALLAREX.OBRORO.Core.Models.Packets
+{
+    public enum MessageToDispatchType
+    {
+        DRIVER,
+        RTT,
+        INCIDENT
+    }
+}

@@ -1,0 +1,8 @@
+namespace RALLAREX.OBRORO.Core.Models.Packets
+{
+    public enum NoLoadResponseType
+    {
+        Wait = 0,
+        Approved = 1,
+    }
+}

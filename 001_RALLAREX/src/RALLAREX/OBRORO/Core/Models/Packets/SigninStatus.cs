@@ -1,0 +1,8 @@
+namespace RALLAREX.OBRORO.Core.Models.Packets
+{
+    public enum SigninStatus
+    {
+        AccessGranted,
+        AccessDenied
+    }
+}

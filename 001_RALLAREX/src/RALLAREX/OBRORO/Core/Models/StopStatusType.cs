@@ -1,0 +1,9 @@
+namespace RALLAREX.OBRORO.Core.Models
+{
+    public enum StopStatusType
+    {
+        InProgress,
+        Completed,
+        Incomplete
+    }
+}

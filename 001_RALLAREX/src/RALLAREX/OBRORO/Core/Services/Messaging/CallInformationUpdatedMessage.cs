@@ -1,0 +1,6 @@
+namespace RALLAREX.OBRORO.Core.Services.Messaging
+{
+    public class CallInformationUpdatedMessage : ProcessableMessage
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace RALLAREX.OBRORO.Core.Services.Messaging
+{
+    public class MessageToDriverCountReset: MessageBase
+    {
+
+    }
+}

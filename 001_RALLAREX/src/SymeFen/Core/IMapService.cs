@@ -1,0 +1,7 @@
+namespace SymeFen.Core
+{
+    public interface IMapService
+    {
+        void OpenCoordinates(double latitude, double longitude);
+    }
+}

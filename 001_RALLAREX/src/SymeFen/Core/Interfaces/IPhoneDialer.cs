@@ -1,0 +1,7 @@
+namespace SymeFen.Core.Interfaces
+{
+    public interface IPhoneDialer
+    {
+        void DialNumber(string number);
+    }
+}

@@ -1,0 +1,11 @@
+using Xamarin.Forms;
+
+namespace RALLAREX.OBRORO.Forms.Controls
+{
+    public class OBROROEntry : Entry
+    {
+        public OBROROEntry() : base()
+        {
+        }
+    }
+}
