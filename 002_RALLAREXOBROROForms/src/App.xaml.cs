@@ -18,9 +18,11 @@ using SymeFen.Core.Interfaces;
 using System.Collections.Generic;
 using Xamarin.Essentials;
 using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
 
 namespace RALLAREX.OBRORO.Forms
 {
+    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class App : Application
     {
         public App()
@@ -124,6 +126,12 @@ namespace RALLAREX.OBRORO.Forms
                         PageKey = "UpdateNewAppView",
                         IsDetail = false,
                         PageType = typeof(UpdateNewAppPage)
+                    },
+                    new NavigationItem()
+                    {
+                        PageKey = "CalloutResponseView",
+                        IsDetail = false,
+                        PageType = typeof(CalloutResponsePage)
                     }
                 }));
 

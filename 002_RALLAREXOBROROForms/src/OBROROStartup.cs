@@ -3,7 +3,6 @@
  * events to GeofenceDelegate.
  */
 using RALLAREX.OBRORO.Core;
-using RALLAREX.OBRORO.Forms.ReverseDI;
 using RALLAREX.OBRORO.Forms.ShinyDelegates;
 using Microsoft.Extensions.DependencyInjection;
 using Shiny;

@@ -17,13 +17,13 @@ namespace RALLAREX.OBRORO.Forms.Converters
             {
                 switch ((TripIndicatorStateEnum)value)
                 {
-                    case TripIndicatorStateEnum.Completed:
+                    case TripIndicatorStateEnum.COMPLETED_NOT_SELECTED:
                         return _completedSvg;
-                    case TripIndicatorStateEnum.CompletedSelected:
+                    case TripIndicatorStateEnum.COMPLETED_SELECTED:
                         return _completedSelectedSvg;
-                    case TripIndicatorStateEnum.NotSelected:
+                    case TripIndicatorStateEnum.NOT_SELECTED:
                         return _indicatorSvg;
-                    case TripIndicatorStateEnum.Selected:
+                    case TripIndicatorStateEnum.SELECTED:
                         return _indicatorSelectedSvg;
                 }
             }

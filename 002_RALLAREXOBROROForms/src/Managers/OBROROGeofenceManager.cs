@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using RALLAREX.OBRORO.Core.Interfaces;
 using RALLAREX.OBRORO.Core.Models;
-using RALLAREX.OBRORO.Core.Services.Analytics;
 using RALLAREX.OBRORO.Core.Services.Messaging;
 using RALLAREX.OBRORO.Core.Services.Messaging.Messages;
 using GalaSoft.MvvmLight.Ioc;

@@ -28,6 +28,16 @@ namespace RALLAREX.OBRORO.Forms.Services
             await finalTcs.Task;
         }
 
+        public Task ShowError(string message, string title)
+        {
+            return ShowError(message, title, "OK", null);
+        }
+
+        public Task ShowError(string message, string title, string buttonText)
+        {
+            return ShowError(message, title, buttonText, null);
+        }
+
         public async Task ShowError(Exception error, string title, string buttonText, Action afterHideCallback)
         {
             Action<bool> cb = (r) =>
@@ -65,6 +75,16 @@ namespace RALLAREX.OBRORO.Forms.Services
             };
             var finalTcs = (await CreateAndShowPopup(title, message, buttonText, true, true, cb));
             await finalTcs.Task;
+        }
+
+        public Task ShowMessage(string message, string title, string buttonText)
+        {
+            return ShowMessage(message, title, buttonText, (Action)null);
+        }
+
+        public Task<bool> ShowMessage(string message, string title, string buttonConfirmText, string buttonCancelText)
+        {
+            return ShowMessage(message, title, buttonConfirmText, buttonCancelText, null);
         }
 
         public async Task<bool> ShowMessage(string message, string title, string buttonConfirmText, string buttonCancelText, Action<bool> afterHideCallback)

@@ -4,7 +4,6 @@ using RALLAREX.OBRORO.Forms.Views;
 using RALLAREX.OBRORO.Forms.Views.Popups;
 using GalaSoft.MvvmLight.Ioc;
 using GalaSoft.MvvmLight.Messaging;
-using Rg.Plugins.Popup.Events;
 using Rg.Plugins.Popup.Pages;
 using Rg.Plugins.Popup.Services;
 using SymeFen;

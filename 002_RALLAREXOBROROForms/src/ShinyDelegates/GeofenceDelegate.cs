@@ -14,10 +14,10 @@ namespace RALLAREX.OBRORO.Forms.ShinyDelegates
             switch (newStatus)
             {
                 case GeofenceState.Entered:
-                    geofenceManager.GeofenceEntered(region, GeofenceProviderType.iOS);
+                    geofenceManager.GeofenceEntered(region, GeofenceProviderType.GEOFENCE_API);
                     break;
                 case GeofenceState.Exited:
-                    geofenceManager.GeofenceExited(region, GeofenceProviderType.iOS);
+                    geofenceManager.GeofenceExited(region, GeofenceProviderType.GEOFENCE_API);
                     break;
             }
 

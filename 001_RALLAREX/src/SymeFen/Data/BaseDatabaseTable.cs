@@ -120,7 +120,7 @@ namespace SymeFen.Data
                     var dbPath = SimpleIoc.Default.GetInstance<RallarexAppSettingsManager>().DatabasePath;
                     lock (lockObject)
                     {
-                        _connection = new SQLiteConnection(dbPath, storeDateTimeAsTicks: true, key: EncryptionKey);
+                        _connection = new SQLiteConnection(new SQLiteConnectionString(dbPath, storeDateTimeAsTicks: true, key: EncryptionKey));
                         _connection.ExecuteScalar<int>($"PRAGMA cipher_license = '{SQLCipherKey.KEY}';");
                         _connection.BusyTimeout = new TimeSpan(0, 0, 0, 3, 0);
                     }

@@ -16,7 +16,7 @@ using System.Globalization;
 using System.IO;
 using System.IO.IsolatedStorage;
 using System.Threading.Tasks;
-using static RALLAREX.OBRORO.Core.App;
+using static SymeFen.App;
 
 namespace SymeFen.Platform
 {

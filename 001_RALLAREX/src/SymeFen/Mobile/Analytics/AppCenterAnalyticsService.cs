@@ -52,7 +52,7 @@ namespace Symefen.Mobile.Analytics
             // The duration goes under the key "Timing", for example 1.7 s becomes "1.5s-2s". A
             // metadata entry with the key "Timing" would replace it.
             var props = GetProperties("Timing", GetTimingRange(id.Elapsed.TotalSeconds), metaData);
-            Analytics.TrackEvent($"API_{endpoint}", AddGlobalEventProperties(props));
+            Microsoft.AppCenter.Analytics.Analytics.TrackEvent($"API_{endpoint}", AddGlobalEventProperties(props));
         }
 
         public void SetCustomEventProperty(string key, string val)
@@ -86,21 +86,21 @@ namespace Symefen.Mobile.Analytics
             LogManager.Trace($"Checkpoint hit for {name}", EventLogEntryType.Checkpoint, JsonConvert.SerializeObject(metaData));
             // The checkpoint name is both the event name and the "name" property.
             var prps = GetProperties("name", name, metaData);
-            Analytics.TrackEvent(name, AddGlobalEventProperties(prps));
+            Microsoft.AppCenter.Analytics.Analytics.TrackEvent(name, AddGlobalEventProperties(prps));
         }
         
         public void NavigatinFromPage(string pageName, Dictionary<string, string> metaData = null)
         {
             LogManager.Trace($"Navigating from page {pageName}", EventLogEntryType.NavigateFromPage, metaData);
             var props = GetProperties("pageName", pageName, metaData);
-            Analytics.TrackEvent("NavigateFromPage", AddGlobalEventProperties(props));
+            Microsoft.AppCenter.Analytics.Analytics.TrackEvent("NavigateFromPage", AddGlobalEventProperties(props));
         }
 
         public void NavigatinToPage(string pageName, Dictionary<string, string> metaData = null)
         {
             LogManager.Trace($"Navigating to page {pageName}", EventLogEntryType.NavigateToPage, metaData);
             var props = GetProperties("pageName", pageName, metaData);
-            Analytics.TrackEvent("NavigateToPage", AddGlobalEventProperties(props));
+            Microsoft.AppCenter.Analytics.Analytics.TrackEvent("NavigateToPage", AddGlobalEventProperties(props));
         }
 
         public void RegisterDevice()
@@ -169,7 +169,7 @@ namespace Symefen.Mobile.Analytics
                 count = count + 1;
             }
 
-            Analytics.TrackEvent("Exception", AddGlobalEventProperties(a));
+            Microsoft.AppCenter.Analytics.Analytics.TrackEvent("Exception", AddGlobalEventProperties(a));
         }
 
         private Dictionary<string, string> GetProperties(string propertyName, string propertyValue, Dictionary<string, string> metaData)

@@ -10,6 +10,11 @@ namespace RALLAREX.OBRORO.Core.Models
         /// <summary>
         /// Manually tracked enter/exit event
         /// </summary>
-        MANUAL
+        MANUAL,
+
+        /// <summary>
+        /// Enter/Exit event worked out from the GPS location updates
+        /// </summary>
+        GPS
     }
 }

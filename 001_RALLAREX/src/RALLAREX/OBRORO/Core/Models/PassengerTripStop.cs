@@ -1,6 +1,7 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using System.Collections.Generic;
+using RALLAREX.OBRORO.Core.Models.Packets;
 
 namespace RALLAREX.OBRORO.Core.Models
 {

@@ -1,4 +1,3 @@
-using RALLAREX.OBRORO.Core.Cache;
 using RALLAREX.OBRORO.Core.Models.Packets;
 using RALLAREX.OBRORO.Core.Platform;
 using RALLAREX.OBRORO.Core.Services;

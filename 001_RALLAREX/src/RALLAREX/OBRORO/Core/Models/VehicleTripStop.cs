@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
+using RALLAREX.OBRORO.Core.Models.Packets;
 
 namespace RALLAREX.OBRORO.Core.Models
 {

@@ -1,5 +1,4 @@
 using System.Linq;
-using RALLAREX.OBRORO.Core.Devices;
 
 namespace RALLAREX.OBRORO.Core.Platform
 {

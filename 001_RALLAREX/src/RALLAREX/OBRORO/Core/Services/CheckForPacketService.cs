@@ -17,7 +17,6 @@ using GalaSoft.MvvmLight.Ioc;
 using Newtonsoft.Json;
 using SymeFen.Core;
 using SymeFen.Core.Interfaces;
-using SymeFen.Logging;
 
 namespace RALLAREX.OBRORO.Core.Services
 {
@@ -181,7 +180,7 @@ namespace RALLAREX.OBRORO.Core.Services
                             {
                                 var response = ProcessPacketFromServer(packetType.Value, checkForPacketResult.Result, packetID);
                                 var ackRequest = new AckRequestPacket();
-                                ackRequest.Body.Response = response ? AckRequestResponseType.ACK : AckRequestResponseType.NAK;
+                                ackRequest.Body.Response = response ? AckRequestResponseType.ACK : AckRequestResponseType.NACK;
                                 ackRequest.SetIrtPacketId(packetID);
 
                                 await ApiService.AcknowledgePacket(ackRequest);

@@ -10,7 +10,6 @@ using System.IO;
 using System.Linq;
 using RALLAREX.OBRORO.Core.Services.DB;
 using RALLAREX.OBRORO.Core.Services.Helpers;
-using SymeFen.Logging;
 
 namespace RALLAREX.OBRORO.Core.Services
 {
@@ -20,6 +19,14 @@ namespace RALLAREX.OBRORO.Core.Services
 		private MessageTable _MessageTable = null;
 		private CallInformationTable _CallInformationTable = null;
 		private CallOfferTable _CallOfferTable = null;
+
+		static CoreDatabaseService()
+		{
+			// The database is encrypted with SQLite3MC. sqlite-net sets the plain SQLite provider
+			// when it starts, so it is started first and the SQLite3MC provider set after it.
+			new SQLiteConnection(":memory:").Dispose();
+			SQLitePCL.raw.SetProvider(new SQLitePCL.SQLite3Provider_sqlite3mc());
+		}
 
 		public CoreDatabaseService()
 		{
@@ -63,7 +70,7 @@ namespace RALLAREX.OBRORO.Core.Services
 					}
 					catch (SQLiteException ex)
 					{
-						if (ex.Result == SQLite3.Result.NotADb)
+						if (ex.Result == SQLite3.Result.NonDBFile)
 						{
 							migrationAttempted = true;
 						}
@@ -134,10 +141,10 @@ namespace RALLAREX.OBRORO.Core.Services
 		
 		private void MigrateDatabase(string encryptionKey, string path)
 		{
-			using (var connection = new SQLiteConnection(path, true, encryptionKey, null, con =>
+			using (var connection = new SQLiteConnection(new SQLiteConnectionString(path, true, encryptionKey, null, con =>
 			{
 				con.ExecuteScalar<int>("PRAGMA cipher_migrate");
-			}))
+			})))
 			{
 				connection.Close();
 			}
@@ -147,7 +154,7 @@ namespace RALLAREX.OBRORO.Core.Services
 		{
 			var settings = SimpleIoc.Default.GetInstance<RallarexAppSettingsManager>();
 
-			using (var connection = new SQLiteConnection(path, true, encryptionKey))
+			using (var connection = new SQLiteConnection(new SQLiteConnectionString(path, true, encryptionKey)))
 			{
 				// Needs to be performed each attempted connection.
 				connection.ExecuteScalar<int>($"PRAGMA cipher_license = '{SQLCipherKey.KEY}';");
@@ -191,7 +198,7 @@ namespace RALLAREX.OBRORO.Core.Services
 			{
 				try
 				{
-					using (var connection = new SQLiteConnection(path, true, encryptionKey))
+					using (var connection = new SQLiteConnection(new SQLiteConnectionString(path, true, encryptionKey)))
 					{
 						// Needs to be performed each attempted connection.
 						connection.ExecuteScalar<int>($"PRAGMA cipher_license = '{SQLCipherKey.KEY}';");
@@ -205,7 +212,7 @@ namespace RALLAREX.OBRORO.Core.Services
 				}
 				catch (SQLiteException ex)
 				{
-					if (ex.Result == SQLite3.Result.NotADb)
+					if (ex.Result == SQLite3.Result.NonDBFile)
 					{
 						//log to analytics wrong encryption key
 						analytics.Checkpoint("Failed to decrypt database due to invalid key");

@@ -1,6 +1,4 @@
 using RALLAREX.OBRORO.Core.Core;
-using RALLAREX.OBRORO.Core.Core.Global.AppSettings;
-using RALLAREX.OBRORO.Core.DAL;
 using RALLAREX.OBRORO.Core.Models;
 using RALLAREX.OBRORO.Core.Models.DB;
 using RALLAREX.OBRORO.Core.Models.Packets;
@@ -130,6 +128,11 @@ namespace RALLAREX.OBRORO.Core.Services
                 StartPostPacketThread();
             }
             return null;
+        }
+
+        public Task<string> SendPacket<TPacketBody>(RequestPacketBase<TPacketBody> packet) where TPacketBody : RequestBody
+        {
+            return SendPacket<RequestPacketBase<TPacketBody>, TPacketBody>(packet);
         }
 
         public async Task<TResponse> SendPacket<TPacket, TPacketBody, TResponse, TResponseBody>(TPacket packet)

@@ -1,4 +1,3 @@
-using RALLAREX.OBRORO.Core.Core.Global.AppSettings;
 using RALLAREX.OBRORO.Core.Core.Interfaces;
 using RALLAREX.OBRORO.Core.Models.Packets;
 using GalaSoft.MvvmLight.Ioc;

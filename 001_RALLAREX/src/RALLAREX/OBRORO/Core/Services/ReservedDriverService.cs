@@ -1,10 +1,8 @@
 using RALLAREX.OBRORO.Core.Core;
-using RALLAREX.OBRORO.Core.DAL;
 using SymeFen;
 using SymeFen.Core;
 using SymeFen.Platform;
 using GalaSoft.MvvmLight.Ioc;
-using RALLAREX.OBRORO.Core.Services.Api.Settings;
 
 namespace RALLAREX.OBRORO.Core.Services
 {

@@ -1,6 +1,4 @@
 using RALLAREX.OBRORO.Core.Core;
-using RALLAREX.OBRORO.Core.Core.Global.AppSettings;
-using RALLAREX.OBRORO.Core.DAL;
 using RALLAREX.OBRORO.Core.Services.Messaging;
 using GalaSoft.MvvmLight.Ioc;
 using Symefen.Mobile.Analytics;

@@ -1,5 +1,3 @@
-using RALLAREX.OBRORO.Core.Core.Global.AppSettings;
-using RALLAREX.OBRORO.Core.DAL;
 using RALLAREX.OBRORO.Core.Models.Packets;
 using RALLAREX.OBRORO.Core.Services.Messaging;
 using GalaSoft.MvvmLight.Ioc;
@@ -158,7 +156,7 @@ namespace RALLAREX.OBRORO.Core.Services
             }
         }
 
-        public void SetLocalState(StateChangeType stateChangeType, bool forced)
+        public void SetLocalState(StateChangeType stateChangeType, bool forced = false)
         {
             var message = new StateChangeMessage()
             {

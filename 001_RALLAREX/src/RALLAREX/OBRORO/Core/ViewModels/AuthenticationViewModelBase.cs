@@ -2,16 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using RALLAREX.OBRORO.Core.Core.Interfaces;
-using RALLAREX.OBRORO.Core.Handlers;
 using RALLAREX.OBRORO.Core.Helpers;
 using RALLAREX.OBRORO.Core.Models;
 using RALLAREX.OBRORO.Core.Models.Packets;
-using RALLAREX.OBRORO.Core.Resources;
 using GalaSoft.MvvmLight.Command;
 using RALLAREX.OBRORO.Core.Services;
 using GalaSoft.MvvmLight.Ioc;
 using RALLAREX.OBRORO.Core.Services.Helpers;
-using SymeFen.Core.Resources;
 using SymeFen.Platform;
 
 namespace RALLAREX.OBRORO.Core.ViewModels
@@ -193,7 +190,7 @@ namespace RALLAREX.OBRORO.Core.ViewModels
                         AddToErrorMessageListCommon(postPacketService.LastApiException, ErrorMessageType.SignInFailure);
                     }
                 }
-                else if (response.Body.Response == SigninResponse.Type.Granted)
+                else if (response.Body.Response == SigninStatus.AccessGranted)
                 {
                     LogManager.Trace("Access Granted for {0}", packet.Body.DriverCode);
                     LogManager.Trace("successfully logged in {0}.", packet.Body.DriverCode);

@@ -1,6 +1,5 @@
 using System;
 using RALLAREX.OBRORO.Core.Helpers;
-using RALLAREX.OBRORO.Core.Infrastructure.MVVM;
 using GalaSoft.MvvmLight.Command;
 using Microsoft.AppCenter.Analytics;
 

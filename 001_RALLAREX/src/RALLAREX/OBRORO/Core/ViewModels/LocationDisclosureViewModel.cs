@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Threading;
 using RALLAREX.OBRORO.Core.Core.Interfaces;
-using RALLAREX.OBRORO.Core.Infrastructure.MVVM;
 using RALLAREX.OBRORO.Core.Interfaces;
 using RALLAREX.OBRORO.Core.Models;
 using RALLAREX.OBRORO.Core.Services;

@@ -3,18 +3,15 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using RALLAREX.OBRORO.Core.Core.Interfaces;
 using RALLAREX.OBRORO.Core.Helpers;
-using RALLAREX.OBRORO.Core.Infrastructure.MVVM;
 using RALLAREX.OBRORO.Core.Interfaces;
 using RALLAREX.OBRORO.Core.Models;
 using RALLAREX.OBRORO.Core.Models.Packets;
-using RALLAREX.OBRORO.Core.Resources;
 using RALLAREX.OBRORO.Core.Services;
 using RALLAREX.OBRORO.Core.Services.Messaging;
 using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Ioc;
 using Microsoft.AppCenter.Analytics;
 using SymeFen;
-using SymeFen.Core.Resources;
 using SymeFen.Platform;
 using ViewNames = RALLAREX.OBRORO.Core.Infrastructure.MVVM.ViewNames;
 

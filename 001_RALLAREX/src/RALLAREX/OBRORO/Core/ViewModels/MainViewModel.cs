@@ -13,9 +13,9 @@ using System.Threading.Tasks;
 using SymeFen;
 using SymeFen.Core.Interfaces;
 using RALLAREX.OBRORO.Core.Services;
-using RALLAREX.OBRORO.Core.Services.DatabaseTables;
 using System.Linq;
 using System.Collections.Generic;
+using Messaging = RALLAREX.OBRORO.Core.Services.Messaging;
 
 namespace RALLAREX.OBRORO.Core.ViewModels
 {

@@ -1,4 +1,3 @@
-using RALLAREX.OBRORO.Core.Ioc;
 using RALLAREX.OBRORO.Core.Services.Messaging.Messages;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
@@ -8,6 +7,7 @@ using RALLAREX.OBRORO.Core.Models.Packets;
 using GalaSoft.MvvmLight.Ioc;
 using Microsoft.AppCenter.Analytics;
 using RALLAREX.OBRORO.Core.Core.Interfaces;
+using RALLAREX.OBRORO.Core.Interfaces;
 
 namespace RALLAREX.OBRORO.Core.ViewModels
 {

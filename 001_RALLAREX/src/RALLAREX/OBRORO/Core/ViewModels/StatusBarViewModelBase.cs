@@ -1,5 +1,3 @@
-using RALLAREX.OBRORO.Core.Helper;
-using RALLAREX.OBRORO.Core.Logging;
 using RALLAREX.OBRORO.Core.Models;
 using RALLAREX.OBRORO.Core.Models.Packets;
 using RALLAREX.OBRORO.Core.Services;

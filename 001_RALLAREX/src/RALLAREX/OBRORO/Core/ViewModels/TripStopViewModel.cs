@@ -444,7 +444,7 @@ namespace RALLAREX.OBRORO.Core.ViewModels
                 await Task.Run(async () =>
                 {
                     geofenceArrivePacket.Body.VehicleTripStopID = item.VehicleTripStopID;
-                    geofenceArrivePacket.Body.Event = isAutoArrive ? VehichleTripStopEvent.GeofenceArrive : VehichleTripStopEvent.Arrive;
+                    geofenceArrivePacket.Body.Event = isAutoArrive ? VehichleTripStopEvent.Auto_Arrive : VehichleTripStopEvent.Arrive;
                     await PostPacketService.SendPacket(geofenceArrivePacket);
                 });
                 MessengerInstance.Send(new CallInformationUpdatedMessage());
@@ -693,11 +693,11 @@ namespace RALLAREX.OBRORO.Core.ViewModels
         {
             if (IsSelected)
             {
-                TripIndicatorStateEnum = IsTripStopComplete ? TripIndicatorStateEnum.CompletedSelected : TripIndicatorStateEnum.Selected;
+                TripIndicatorStateEnum = IsTripStopComplete ? TripIndicatorStateEnum.COMPLETED_SELECTED : TripIndicatorStateEnum.SELECTED;
                 return;
             }
 
-            TripIndicatorStateEnum = IsTripStopComplete ? TripIndicatorStateEnum.Completed : TripIndicatorStateEnum.Normal;
+            TripIndicatorStateEnum = IsTripStopComplete ? TripIndicatorStateEnum.COMPLETED_NOT_SELECTED : TripIndicatorStateEnum.NOT_SELECTED;
         }
 
         private RelayCommand<PassengerViewModel> _NoShowTappedCommand;

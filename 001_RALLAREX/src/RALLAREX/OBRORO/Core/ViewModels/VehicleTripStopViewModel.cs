@@ -1,6 +1,5 @@
 using System;
 using System.Threading.Tasks;
-using RALLAREX.OBRORO.Core.Extensions;
 using RALLAREX.OBRORO.Core.Models;
 using RALLAREX.OBRORO.Core.Models.Packets;
 using RALLAREX.OBRORO.Core.Services.Messaging;

@@ -8,7 +8,6 @@ using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Ioc;
 using RALLAREX.OBRORO.Core.Models;
-using RALLAREX.OBRORO.Core.Extensions;
 using RALLAREX.OBRORO.Core.Models.Packets;
 using RALLAREX.OBRORO.Core.Services.Messaging;
 

@@ -10,6 +10,14 @@ namespace RALLAREX.OBRORO.Core.Models.Packets
         Break,
         DispatchHold,
         PreServiceInspection,
-        Ineligible
+        Ineligible,
+        Unknown,
+        OFFLINE,
+        ATOM,
+        None,
+        DutyStart,
+        DutyEnd,
+        BreakStart,
+        BreakEnd
     }
 }

@@ -21,6 +21,8 @@ namespace RALLAREX.OBRORO.Forms.Droid.Platform
                 MainActivity.Instance.FinishActivity(1021);
             }
 
+		public bool CanOpenLocationSettings => CanLaunchLocationSettings();
+
 		public bool CanLaunchLocationSettings()
 		{
 			return true;

@@ -2,7 +2,6 @@ namespace RALLAREX.OBRORO.Core.Services.Messaging.Messages
 {
     using System;
     using RALLAREX.OBRORO.Core.Models.Packets;
-    using GalaSoft.MvvmLight.Messaging;
 
     public class AppResumedMessage : MessageBase
     {

@@ -1,0 +1,71 @@
+using System.IO;
+using System.IO.IsolatedStorage;
+using GalaSoft.MvvmLight.Ioc;
+using RALLAREX.OBRORO.Core.Interfaces;
+using RALLAREX.OBRORO.Core.Services;
+using RALLAREX.OBRORO.Core.Services.Api;
+using SymeFen;
+using SymeFen.Platform;
+using Xunit;
+
+// the core keeps its services in the one SimpleIoc container
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace RALLAREX.OBRORO.Tests.Core
+{
+    /// <summary>
+    /// Starts the core once, as the phone does: the platform's services first, then Initializer.Initialize
+    /// </summary>
+    internal static class CoreTestApp
+    {
+        public static readonly string DataFolder = Path.Combine(Path.GetTempPath(), "rallarex-core-tests");
+
+        private static bool _started;
+
+        private class FilePath : IFilePath
+        {
+            public string DatabaseFolderPath => DataFolder;
+            public string ServiceOfferSoundFileFormat => "RALLAREX.OBRORO.Core.Resources.SO1_Android.wav";
+            public string ServiceInformationSoundFileFormat => "RALLAREX.OBRORO.Core.Resources.SI2_Android.wav";
+        }
+
+        public static void Start()
+        {
+            if (_started)
+            {
+                return;
+            }
+
+            _started = true;
+            Directory.CreateDirectory(DataFolder);
+            Android.Runtime.Phone.DataDirectory = DataFolder;
+
+            // a settings file of an earlier run would skip the defaults
+            using (var store = IsolatedStorageFile.GetUserStoreForApplication())
+            {
+                if (store.FileExists("RALLAREX/OBRORO/settings.db"))
+                {
+                    store.DeleteFile("RALLAREX/OBRORO/settings.db");
+                }
+            }
+
+            SimpleIoc.Default.Register<IFilePath>(() => new FilePath());
+            SimpleIoc.Default.Register(() => new DeviceInfo { DeviceUniqueId = "test-device", OS = DeviceInfo.ANDROID, ApplicationName = "OBRORO", ApplicationVersion = "1.0" });
+            SimpleIoc.Default.Register<IPostPacketApiService, PostPacketApiService>();
+            Initializer.Initialize(() => { });
+        }
+
+        /// <summary>
+        /// An empty database opened with the given key, as after admission
+        /// </summary>
+        public static CoreDatabaseService NewDatabase(string key)
+        {
+            Start();
+            var database = SimpleIoc.Default.GetInstance<CoreDatabaseService>();
+            database.MaintainDatabase(true, key);
+            database.EncryptionKey = key;
+            database.InitializeDatabase();
+            return database;
+        }
+    }
+}
