@@ -18,11 +18,9 @@ using SymeFen.Core.Interfaces;
 using System.Collections.Generic;
 using Xamarin.Essentials;
 using Xamarin.Forms;
-using Xamarin.Forms.Xaml;
 
 namespace RALLAREX.OBRORO.Forms
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class App : Application
     {
         public App()

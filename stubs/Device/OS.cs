@@ -91,7 +91,8 @@ namespace Android.OS
             }
             catch (Exception e)
             {
-                Phone.Print($"[crash] {e.GetType().FullName}: {e.Message}");
+                e = e.GetBaseException();
+                Phone.Print($"[crash] {e.GetType().FullName}: {e.Message} {e.StackTrace?.Split('\n')[0].Trim()}");
             }
             lock (gate)
             {

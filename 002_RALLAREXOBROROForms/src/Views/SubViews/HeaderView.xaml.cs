@@ -42,7 +42,7 @@ namespace RALLAREX.OBRORO.Forms.Views.SubViews
                 returnType: typeof(bool),
                 declaringType: typeof(HeaderView),
                 defaultValue: null,
-                defaultBindingMode: BindingMode.TwoWay,
+                defaultBindingMode: BindingMode.OneWay,
                 propertyChanged: OnIsSvgVisibleChanged);
 
         #endregion

@@ -30,7 +30,7 @@ namespace RALLAREX.OBRORO.Droid.Platform
                 DeviceLocale = CultureInfo.CurrentUICulture.Name,
                 OSVersion = Android.OS.Build.VERSION.Release,
                 OS = "Android",
-                CLRVersion = System.Environment.Version.ToString(4),
+                CLRVersion = System.Environment.Version.ToString(),
                 ApplicationName = Android.App.Application.Context.ApplicationInfo.LoadLabel(
                         Android.App.Application.Context.PackageManager),
                 ApplicationVersion = GetApplicationVersion(),

@@ -1,0 +1,30 @@
+using Xunit;
+
+namespace RALLAREX.OBRORO.Tests.Jobs
+{
+    public class StartTests
+    {
+        [Fact]
+        public void LaunchingTheAppShowsTheLoginScreen()
+        {
+            using (var phone = new Phone())
+            {
+                Assert.Contains("Entry Driver ID:", phone.Screen);
+                Assert.Contains("Entry PIN:", phone.Screen);
+                Assert.Contains("[Button: Log In]", phone.Screen);
+            }
+        }
+
+        [Fact]
+        public void LoggingInReachesTheNotPostedScreen()
+        {
+            using (var phone = new Phone())
+            {
+                phone.LogIn();
+                phone.WaitFor("Go Online");
+                Assert.Contains("PIN ok: AccessGranted", phone.ServerLog);
+                Assert.Contains("SignedOut to NotPosted", phone.ServerLog);
+            }
+        }
+    }
+}
