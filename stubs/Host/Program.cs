@@ -4,6 +4,7 @@
 using System;
 using System.Globalization;
 using System.IO;
+using System.IO.IsolatedStorage;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
@@ -30,12 +31,24 @@ namespace Host
                 else if (args[i] == "--data") data = args[++i];
             }
 
-            // The app's private storage: Personal, LocalApplicationData and isolated storage all land in it.
+            // The app's private storage: Personal (the Documents folder under HOME), LocalApplicationData and
+            // isolated storage all land in it.
             data = Path.GetFullPath(data);
-            Directory.CreateDirectory(data);
+            Directory.CreateDirectory(Path.Combine(data, "Documents"));
             Environment.SetEnvironmentVariable("HOME", data);
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(data, ".local", "share"));
-            Phone.DataDirectory = data;
+            Phone.DataDirectory = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
+            using (var store = IsolatedStorageFile.GetUserStoreForApplication())
+            {
+                // As on the phone, the app's isolated storage lies under Personal/.config/.isolated-storage.
+                var link = Path.Combine(Phone.DataDirectory, ".config", ".isolated-storage");
+                if (!Directory.Exists(link))
+                {
+                    Directory.CreateDirectory(Path.GetDirectoryName(link));
+                    Directory.CreateSymbolicLink(link, (string)typeof(IsolatedStorageFile)
+                        .GetProperty("RootDirectory", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(store));
+                }
+            }
             Phone.Output += line => { lock (OutputGate) Console.WriteLine(line); };
 
             if (server != null)
