@@ -131,6 +131,9 @@ namespace RALLAREX.OBRORO.Core.Services
 			// sqlite-net-pcl caches connections to databases, so we need to kill them to avoid sqlite complaining about a file handle open by another process
 			// in our case, the same app
 			BaseDatabaseTable<SendQueueItem>.KillConnection();
+			BaseDatabaseTable<MessageItem>.KillConnection();
+			BaseDatabaseTable<CallInformationItem>.KillConnection();
+			BaseDatabaseTable<CallOfferItem>.KillConnection();
 
 			_SendQueueTable = null;
 			_MessageTable = null;
