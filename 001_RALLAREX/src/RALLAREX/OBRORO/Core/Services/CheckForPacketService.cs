@@ -24,13 +24,13 @@ namespace RALLAREX.OBRORO.Core.Services
     {
         private const HttpStatusCode NoResponseStatusCode = (HttpStatusCode)(-1);
 
-        private CheckPacketApiService _ApiService;
-        private CheckPacketApiService ApiService
+        private ICheckPacketApiService _ApiService;
+        private ICheckPacketApiService ApiService
         {
             get
             {
                 if (_ApiService == null)
-                    _ApiService = new CheckPacketApiService();
+                    _ApiService = SimpleIoc.Default.GetInstanceWithoutCaching<ICheckPacketApiService>();
                 return _ApiService;
             }
         }

@@ -426,6 +426,11 @@ namespace RALLAREX.OBRORO.Core.ViewModels
                 AppIsRunningServiceLauncher.StartService();
                 SimpleIoc.Default.GetInstance<LocationMonitorService>().StartMonitoringLocation();
                 NavigationService.NavigateTo(App.PageKeys.PostedPageKey);
+
+                if (SimpleIoc.Default.GetInstance<Core.Services.ConfigService>().MockServiceRun)
+                {
+                    Services.Api.Mocks.MockCheckPacketManager.Instance.ReceiveMockServiceOffer = true;
+                }
             });
         }
 
