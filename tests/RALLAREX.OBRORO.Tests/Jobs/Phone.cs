@@ -39,6 +39,9 @@ namespace RALLAREX.OBRORO.Tests.Jobs
 
         public string DriversFile => Path.Combine(_folder, "drivers.json");
 
+        /// <summary>The phone's storage (its Documents folder holds the app's files).</summary>
+        public string DataFolder => Path.Combine(_folder, "phone");
+
         public string ServerLog
         {
             get { lock (_serverOutput) return string.Join("\n", _serverOutput); }
