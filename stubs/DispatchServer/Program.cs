@@ -127,7 +127,8 @@ namespace DispatchServer
                 summary = ex.Message;
             }
 
-            Console.WriteLine($"{DateTime.Now:HH:mm:ss} {request.HttpMethod} {path} {driver} {type} {summary} -> {status}");
+            var gps = request.Headers["GPSLock"] == "True" ? $" at {request.Headers["Latitude"]},{request.Headers["Longitude"]}" : "";
+            Console.WriteLine($"{DateTime.Now:HH:mm:ss} {request.HttpMethod} {path} {driver} {type} {summary}{gps} -> {status}");
             try
             {
                 var bytes = Encoding.UTF8.GetBytes(answer);
