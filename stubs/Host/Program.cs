@@ -53,7 +53,9 @@ namespace Host
 
             if (server != null)
             {
-                SymeFen.Platform.Initializer.BASE_URL = server.TrimEnd('/');
+                // What the build writes into the app's base URL override on the phone.
+                typeof(SymeFen.Platform.PlatformOverrides).GetField("_baseUrlOverride", BindingFlags.NonPublic | BindingFlags.Static)
+                    .SetValue(null, server.TrimEnd('/'));
             }
 
             var manifest = XDocument.Load(Path.Combine(AppContext.BaseDirectory, "Properties", "AndroidManifest.xml")).Root;

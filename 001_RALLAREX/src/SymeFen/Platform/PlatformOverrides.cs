@@ -10,7 +10,7 @@ namespace SymeFen.Platform
         private static readonly string _iosAppCenterIdOverride = @"YOUR_IOS_APP_CENTER_ID_OVERRIDE";
 
         private static readonly string _baseUrl = @"https://test-api.transport.example:30950";
-        private static readonly string _baseUrlOverride = @"https://api.transport.example:30000";
+        private static string _baseUrlOverride = @"https://api.transport.example:30000";
 
         private static readonly string _googleReservedDriverId = @"";
         private static readonly string _googleReservedDriverIdOverride = @"103282";
