@@ -46,7 +46,7 @@ namespace RALLAREX.OBRORO.Forms.Views.SubViews
 							Text = "If all of these statements are "
 						},
 						new Span{
-							FontFamily = (string)App.Current.Resources["BoldFontFamily"],
+							FontFamily = (OnPlatform<string>)App.Current.Resources["BoldFontFamily"],
 							FontSize = (double)App.Current.Resources["NormalFontSize"],
 							Text = "TRUE,",
 						},
@@ -71,7 +71,7 @@ namespace RALLAREX.OBRORO.Forms.Views.SubViews
 							Text = "If any of these statements are "
 						},
 						new Span{
-							FontFamily = (string)App.Current.Resources["BoldFontFamily"],
+							FontFamily = (OnPlatform<string>)App.Current.Resources["BoldFontFamily"],
 							FontSize = (double)App.Current.Resources["NormalFontSize"],
 							Text = "FALSE,",
 						},
