@@ -31,7 +31,7 @@ namespace RALLAREX.OBRORO.Tests.Jobs
         {
             using (var phone = new Phone())
             {
-                LoginTests.LogInPastScreening(phone);
+                phone.LogInForTheDay();
                 phone.Do("tap Go Online");
                 phone.WaitFor("[Button: Go Offline]");
 

@@ -94,7 +94,7 @@ namespace RALLAREX.OBRORO.Tests.Jobs
         {
             using (var phone = new Phone())
             {
-                LogInPastScreening(phone);
+                phone.LogInForTheDay();
 
                 Assert.Contains("OBRORO:  OBRORO-17", phone.Do("tap Menu"));
                 phone.Do("tap icon_rtt.svg");
@@ -137,23 +137,12 @@ namespace RALLAREX.OBRORO.Tests.Jobs
                 drivers["Drivers"].First(d => (string)d["DriverId"] == "1001")["SessionHours"] = 0.003;
                 File.WriteAllText(phone.DriversFile, drivers.ToString());
 
-                LogInPastScreening(phone);
+                phone.LogInForTheDay();
                 phone.WaitFor("Your login has expired. Please sign in again.", 60);
                 Assert.Contains("token unknown or expired -> 401", phone.ServerLog);
                 phone.Do("tap Ok");
                 phone.WaitFor("[Button: Log In]");
             }
-        }
-
-        /// <summary>Logs in as driver 1001 and passes the day's screening and inspection.</summary>
-        internal static void LogInPastScreening(Phone phone)
-        {
-            phone.LogIn();
-            phone.WaitFor("[Button: AGREE]");
-            phone.Do("tap AGREE");
-            phone.WaitFor("[Button: Confirm]");
-            phone.Do("tap Confirm");
-            phone.WaitFor("[Button: Go Online]");
         }
 
         static void WaitForServer(Phone phone, string text, int seconds = 40)

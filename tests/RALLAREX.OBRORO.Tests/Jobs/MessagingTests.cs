@@ -26,8 +26,7 @@ namespace RALLAREX.OBRORO.Tests.Jobs
         {
             using (var phone = new Phone())
             {
-                phone.LogIn();
-                phone.WaitFor("Go Online");
+                phone.LogInForTheDay();
                 phone.Do("sleep");
                 phone.Drop("3-message-to-driver");
                 Until(phone, () => phone.Output.Contains("] Message from Dispatch: Please call dispatch when you reach the clinic."));
@@ -59,8 +58,7 @@ namespace RALLAREX.OBRORO.Tests.Jobs
         {
             using (var phone = new Phone())
             {
-                phone.LogIn();
-                phone.WaitFor("Go Online");
+                phone.LogInForTheDay();
                 phone.Do("tap Go Online");
                 phone.WaitFor("Go Offline");
 
@@ -95,8 +93,7 @@ namespace RALLAREX.OBRORO.Tests.Jobs
         {
             using (var phone = new Phone())
             {
-                phone.LogIn();
-                phone.WaitFor("Go Online");
+                phone.LogInForTheDay();
                 phone.Do("tap Go Online");
                 phone.WaitFor("Go Offline");
                 phone.Drop("7-state-not-posted");

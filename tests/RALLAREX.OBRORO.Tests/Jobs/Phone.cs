@@ -98,6 +98,17 @@ namespace RALLAREX.OBRORO.Tests.Jobs
             Do("tap Log In");
         }
 
+        /// <summary>Logs in and passes the covid screening and vehicle inspection of the first log-in of the day.</summary>
+        public void LogInForTheDay()
+        {
+            LogIn();
+            WaitFor("[Button: AGREE]");
+            Do("tap AGREE");
+            WaitFor("[Button: Confirm]");
+            Do("tap Confirm");
+            WaitFor("[Button: Go Online]");
+        }
+
         /// <summary>Drops one of the server's sample packets into its inbox.</summary>
         public void Drop(string sample)
         {

@@ -28,8 +28,7 @@ namespace RALLAREX.OBRORO.Tests.Jobs
         {
             using (var phone = new Phone())
             {
-                phone.LogIn();
-                phone.WaitFor("Go Online");
+                phone.LogInForTheDay();
                 phone.Do("tap Go Online");
                 phone.WaitFor("ready to receive offers");
                 Assert.Contains("[service started] AppIsRunningService", phone.Output);
@@ -223,8 +222,7 @@ namespace RALLAREX.OBRORO.Tests.Jobs
 
         static void GoOnline(Phone phone)
         {
-            phone.LogIn();
-            phone.WaitFor("Go Online");
+            phone.LogInForTheDay();
             phone.Do("tap Go Online");
             phone.WaitFor("ready to receive offers");
         }
