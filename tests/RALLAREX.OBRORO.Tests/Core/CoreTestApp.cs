@@ -1,5 +1,6 @@
+using System;
 using System.IO;
-using System.IO.IsolatedStorage;
+using System.Runtime.CompilerServices;
 using GalaSoft.MvvmLight.Ioc;
 using RALLAREX.OBRORO.Core.Interfaces;
 using RALLAREX.OBRORO.Core.Services;
@@ -18,7 +19,16 @@ namespace RALLAREX.OBRORO.Tests.Core
     /// </summary>
     internal static class CoreTestApp
     {
-        public static readonly string DataFolder = Path.Combine(Path.GetTempPath(), "rallarex-core-tests");
+        public static readonly string DataFolder = Path.Combine(Path.GetTempPath(), "rallarex-core-tests-" + Guid.NewGuid().ToString("N"));
+
+        /// <summary>
+        /// The run's own isolated storage, so runs don't share the settings file
+        /// </summary>
+        [ModuleInitializer]
+        internal static void UseOwnStorage()
+        {
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", DataFolder);
+        }
 
         private static bool _started;
 
@@ -39,15 +49,6 @@ namespace RALLAREX.OBRORO.Tests.Core
             _started = true;
             Directory.CreateDirectory(DataFolder);
             Android.Runtime.Phone.DataDirectory = DataFolder;
-
-            // a settings file of an earlier run would skip the defaults
-            using (var store = IsolatedStorageFile.GetUserStoreForApplication())
-            {
-                if (store.FileExists("RALLAREX/OBRORO/settings.db"))
-                {
-                    store.DeleteFile("RALLAREX/OBRORO/settings.db");
-                }
-            }
 
             SimpleIoc.Default.Register<IFilePath>(() => new FilePath());
             SimpleIoc.Default.Register(() => new DeviceInfo { DeviceUniqueId = "test-device", OS = DeviceInfo.ANDROID, ApplicationName = "OBRORO", ApplicationVersion = "1.0" });
