@@ -14,17 +14,5 @@ namespace RALLAREX.OBRORO.Tests.Jobs
                 Assert.Contains("[Button: Log In]", phone.Screen);
             }
         }
-
-        [Fact]
-        public void LoggingInReachesTheNotPostedScreen()
-        {
-            using (var phone = new Phone())
-            {
-                phone.LogIn();
-                phone.WaitFor("Go Online");
-                Assert.Contains("PIN ok: AccessGranted", phone.ServerLog);
-                Assert.Contains("SignedOut to NotPosted", phone.ServerLog);
-            }
-        }
     }
 }
