@@ -31,9 +31,7 @@ namespace RALLAREX.OBRORO.Tests.Jobs
         {
             using (var phone = new Phone())
             {
-                phone.LogInForTheDay();
-                phone.Do("tap Go Online");
-                phone.WaitFor("[Button: Go Offline]");
+                phone.GoOnline();
 
                 // Each return to the app while posted without the location permission asks for the disclosure
                 phone.Do("permission off");

@@ -47,7 +47,7 @@ namespace RALLAREX.OBRORO.Tests.Jobs
                 phone.WaitFor("You are offline and");
                 phone.WaitFor("I affirm to the best of my knowledge:");
                 Assert.Contains("PIN ok: AccessGranted", phone.ServerLog);
-                WaitForServer(phone, "GET /CheckForPacket 1001 NoMessage");
+                phone.WaitUntil(() => phone.ServerLog.Contains("GET /CheckForPacket 1001 NoMessage"), 40);
             }
         }
 
@@ -117,7 +117,7 @@ namespace RALLAREX.OBRORO.Tests.Jobs
 
                 phone.Do("tap icon_logout.svg");
                 phone.WaitFor("[Button: Log In]");
-                WaitForServer(phone, "NotPosted to SignedOut: SignedOut");
+                phone.WaitUntil(() => phone.ServerLog.Contains("NotPosted to SignedOut: SignedOut"), 40);
                 Thread.Sleep(3000);
                 var polls = Regex.Matches(phone.ServerLog, "/CheckForPacket").Count;
                 Thread.Sleep(5000);
@@ -142,16 +142,6 @@ namespace RALLAREX.OBRORO.Tests.Jobs
                 Assert.Contains("token unknown or expired -> 401", phone.ServerLog);
                 phone.Do("tap Ok");
                 phone.WaitFor("[Button: Log In]");
-            }
-        }
-
-        static void WaitForServer(Phone phone, string text, int seconds = 40)
-        {
-            var until = DateTime.UtcNow.AddSeconds(seconds);
-            while (!phone.ServerLog.Contains(text))
-            {
-                if (DateTime.UtcNow > until) throw new TimeoutException($"'{text}' not in the server's log:\n{phone.ServerLog}");
-                Thread.Sleep(250);
             }
         }
     }

@@ -29,7 +29,7 @@ namespace RALLAREX.OBRORO.Tests.Jobs
                 phone.LogInForTheDay();
                 phone.Do("sleep");
                 phone.Drop("3-message-to-driver");
-                Until(phone, () => phone.Output.Contains("] Message from Dispatch: Please call dispatch when you reach the clinic."));
+                phone.WaitUntil(() => phone.Output.Contains("] Message from Dispatch: Please call dispatch when you reach the clinic."));
                 phone.Do("resume");
                 Assert.Contains("icon_messages_1.svg", phone.Screen);
 
@@ -38,17 +38,17 @@ namespace RALLAREX.OBRORO.Tests.Jobs
                 Assert.Contains("icon_messages_0.svg", page);
                 var packetId = Regex.Match(phone.ServerLog, @"3-message-to-driver\.json as packet (\d+)").Groups[1].Value;
                 phone.Do("tap OK");
-                Until(phone, () => phone.ServerLog.Contains($"/SendMsgResponse 1001 MessageToDriverResponse re {packetId} {{\"Response\":\"ACK\"}}"));
+                phone.WaitUntil(() => phone.ServerLog.Contains($"/SendMsgResponse 1001 MessageToDriverResponse re {packetId} {{\"Response\":\"ACK\"}}"));
                 Assert.DoesNotContain("[Button: OK]", phone.Screen);
 
                 phone.Do("type MessagesEditor Running late");
                 phone.Do("tap ic_send.svg");
-                Until(phone, () => phone.ServerLog.Contains("/SendMsg 1001 MessageToDispatch {\"MessageType\":\"DRIVER\",\"Message\":\"Running late\"}"));
+                phone.WaitUntil(() => phone.ServerLog.Contains("/SendMsg 1001 MessageToDispatch {\"MessageType\":\"DRIVER\",\"Message\":\"Running late\"}"));
                 Assert.Contains("Running late |", phone.Screen);
 
                 phone.Do("tap Menu");
                 phone.Do("tap icon_rtt.svg");
-                Until(phone, () => phone.ServerLog.Contains("/SendMsg 1001 MessageToDispatch {\"MessageType\":\"RTT\""));
+                phone.WaitUntil(() => phone.ServerLog.Contains("/SendMsg 1001 MessageToDispatch {\"MessageType\":\"RTT\""));
                 Assert.Contains("Your request to talk has been sent to dispatch.", phone.Screen);
             }
         }
@@ -58,13 +58,11 @@ namespace RALLAREX.OBRORO.Tests.Jobs
         {
             using (var phone = new Phone())
             {
-                phone.LogInForTheDay();
-                phone.Do("tap Go Online");
-                phone.WaitFor("Go Offline");
+                phone.GoOnline();
 
                 phone.Do("sleep");
                 phone.Drop("1-service-offer");
-                Until(phone, () => phone.Output.Contains("[sound] SO1.wav"));
+                phone.WaitUntil(() => phone.Output.Contains("[sound] SO1.wav"));
                 Assert.Contains("] New Call Offer: New call offer for 1 riders", phone.Output);
                 Assert.Contains("[vibrate]", phone.Output);
                 Assert.Contains("[notifications cleared]", phone.Do("resume"));
@@ -77,12 +75,12 @@ namespace RALLAREX.OBRORO.Tests.Jobs
                 phone.WaitFor("Arrive");
 
                 phone.Drop("3-message-to-driver");
-                Until(phone, () => phone.Output.Contains("[sound] content://settings/system/notification_sound"));
+                phone.WaitUntil(() => phone.Output.Contains("[sound] content://settings/system/notification_sound"));
                 Assert.DoesNotContain("Message from Dispatch", phone.Output);
 
                 phone.Do("sleep");
                 phone.Drop("4-no-show-approved");
-                Until(phone, () => phone.Output.Contains("] No Show Request: Your No Show request is now ready."));
+                phone.WaitUntil(() => phone.Output.Contains("] No Show Request: Your No Show request is now ready."));
                 Assert.Contains("[notifications cleared]", phone.Do("resume"));
                 Assert.Contains("Confirm No Show", phone.Screen);
             }
@@ -93,9 +91,7 @@ namespace RALLAREX.OBRORO.Tests.Jobs
         {
             using (var phone = new Phone())
             {
-                phone.LogInForTheDay();
-                phone.Do("tap Go Online");
-                phone.WaitFor("Go Offline");
+                phone.GoOnline();
                 phone.Drop("7-state-not-posted");
                 phone.WaitFor("Go Online");
                 Assert.Contains("StateChangeRequest Posted to NotPosted", phone.ServerLog);
@@ -106,7 +102,7 @@ namespace RALLAREX.OBRORO.Tests.Jobs
                 phone.Do("tap ic_send.svg");
                 phone.Do("wait 3");
                 phone.StartServer();
-                Until(phone, () => phone.ServerLog.Contains("Sent while the server was down"), 60);
+                phone.WaitUntil(() => phone.ServerLog.Contains("Sent while the server was down"), 60);
                 phone.Do("wait 2");
                 Assert.Single(Regex.Matches(phone.ServerLog, "Sent while the server was down"));
             }
@@ -190,19 +186,6 @@ namespace RALLAREX.OBRORO.Tests.Jobs
         {
             return JsonConvert.DeserializeObject<IncomingMessageToDriver>(
                 $"{{\"Envelope\":{{\"PacketID\":{packetId}}},\"Body\":{{\"Message\":\"m{packetId}\",\"AcknowledgementRequired\":{acknowledgementRequired.ToString().ToLowerInvariant()}}}}}");
-        }
-
-        /// <summary>
-        /// Lets time pass on the phone until the condition holds
-        /// </summary>
-        private static void Until(Phone phone, Func<bool> condition, int seconds = 30)
-        {
-            var until = DateTime.UtcNow.AddSeconds(seconds);
-            while (!condition())
-            {
-                if (DateTime.UtcNow > until) throw new TimeoutException($"not seen in time:\n{phone.Output}\n--- server ---\n{phone.ServerLog}");
-                phone.Do("wait 0.5");
-            }
         }
     }
 }

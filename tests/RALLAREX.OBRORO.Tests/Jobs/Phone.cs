@@ -81,14 +81,19 @@ namespace RALLAREX.OBRORO.Tests.Jobs
         /// <summary>Lets time pass until the screen shows the text.</summary>
         public string WaitFor(string text, int seconds = 30)
         {
+            WaitUntil(() => Screen.Contains(text), seconds);
+            return Screen;
+        }
+
+        /// <summary>Lets time pass until the condition holds (e.g. a line in the phone's output or the server's log).</summary>
+        public void WaitUntil(Func<bool> condition, int seconds = 30)
+        {
             var until = DateTime.UtcNow.AddSeconds(seconds);
-            while (!Screen.Contains(text))
+            while (!condition())
             {
-                if (DateTime.UtcNow > until) throw new TimeoutException($"'{text}' not on the screen:\n{Screen}\n--- server ---\n{ServerLog}");
+                if (DateTime.UtcNow > until) throw new TimeoutException($"not seen in time:\n{Output}\n--- server ---\n{ServerLog}");
                 Do("wait 0.5");
             }
-
-            return Screen;
         }
 
         public void LogIn(string driverId = "1001", string pin = "123456")
@@ -107,6 +112,14 @@ namespace RALLAREX.OBRORO.Tests.Jobs
             WaitFor("[Button: Confirm]");
             Do("tap Confirm");
             WaitFor("[Button: Go Online]");
+        }
+
+        /// <summary>Logs in for the day and goes on duty.</summary>
+        public void GoOnline()
+        {
+            LogInForTheDay();
+            Do("tap Go Online");
+            WaitFor("Go Offline");
         }
 
         /// <summary>Drops one of the server's sample packets into its inbox.</summary>

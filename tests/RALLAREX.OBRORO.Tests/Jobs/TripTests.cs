@@ -54,7 +54,7 @@ namespace RALLAREX.OBRORO.Tests.Jobs
         {
             using (var phone = new Phone())
             {
-                GoOnline(phone);
+                phone.GoOnline();
                 phone.Drop("1-service-offer");
                 var offer = phone.WaitFor("Service Offer");
                 Assert.Contains("North 12", offer);
@@ -84,7 +84,7 @@ namespace RALLAREX.OBRORO.Tests.Jobs
         {
             using (var phone = new Phone())
             {
-                GoOnline(phone);
+                phone.GoOnline();
                 StartTrip(phone, "2-service-information");
                 Assert.Contains("<< 1/2 >>", phone.Screen);
                 Assert.Contains("800 Clinic Rd", phone.Do("swipe left"));
@@ -142,7 +142,7 @@ namespace RALLAREX.OBRORO.Tests.Jobs
         {
             using (var phone = new Phone())
             {
-                GoOnline(phone);
+                phone.GoOnline();
                 phone.Do("location 39.7 -89.6 10");
                 StartTrip(phone, "2-service-information");
 
@@ -218,13 +218,6 @@ namespace RALLAREX.OBRORO.Tests.Jobs
             merged.Body.VehicleTrip.VehicleTripStops[1].PassengerTripStopDOs[0].StopStatus = StopStatusType.Completed;
             merged.Body.VehicleTrip.RefreshVehicleTripStopProperties();
             Assert.True(merged.Body.VehicleTrip.Completed);
-        }
-
-        static void GoOnline(Phone phone)
-        {
-            phone.LogInForTheDay();
-            phone.Do("tap Go Online");
-            phone.WaitFor("ready to receive offers");
         }
 
         // Accepts the offer of sample 1 and receives the trip of the given sample
