@@ -161,6 +161,26 @@ namespace RALLAREX.OBRORO.Tests.Jobs
         }
 
         [Fact]
+        public void WithoutTheLocationPermissionGoingOnlinePostsAndTheDisclosuresPermissionBringsTheFixes()
+        {
+            using (var phone = new Phone())
+            {
+                phone.Do("permission off");
+                phone.GoOnline();
+                StartTrip(phone, "2-service-information");
+
+                phone.Do("sleep");
+                phone.Do("resume");
+                phone.WaitFor("LanvaTo will use location");
+                phone.Do("permission on");
+                phone.Do("tap Next");
+                phone.Do("location 39.7817 -89.6501 5");
+                phone.WaitFor("Pick Up");
+                Assert.Contains("{\"VehicleTripStopID\":7001,\"Event\":\"Auto_Arrive\"} at 39781700,-89650100", phone.ServerLog);
+            }
+        }
+
+        [Fact]
         public void AnUnansweredOfferTimesOutToThePostedScreenOnlyFromTheOfferScreen()
         {
             CoreTestApp.Start();

@@ -117,17 +117,18 @@ namespace RALLAREX.OBRORO.Core.Services
         }
 
         /// <summary>
-        /// Starts monitoring the location
+        /// Starts monitoring the location, or asks again for the updates that could not be had before
         /// </summary>
         public void StartMonitoringLocation()
         {
             if (!_isMonitoringLocation)
             {
                 _GpsService.LocationEnabledChanged += LocationEnabledChangedHandler;
-                _GpsService.MonitorLocation(LocationChangedHandler);
 
                 _isMonitoringLocation = true;
             }
+
+            _GpsService.MonitorLocation(LocationChangedHandler);
         }
 
         /// <summary>

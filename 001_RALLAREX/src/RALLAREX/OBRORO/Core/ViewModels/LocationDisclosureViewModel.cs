@@ -105,6 +105,7 @@ namespace RALLAREX.OBRORO.Core.ViewModels
                         }
 					}
 
+					SimpleIoc.Default.GetInstance<LocationMonitorService>().StartMonitoringLocation();
 					Data?.NextCommand?.Execute(null);
 					await NavigationService.DismissModalDialog();
 

@@ -116,7 +116,7 @@ namespace SymeFen.Core.Location.Droid
             });
         }
 
-        private void InitializeLocationManager(Action<Android.Locations.Location> callback)
+        private bool InitializeLocationManager(Action<Android.Locations.Location> callback)
         {
             if (_locationManager == null)
             {
@@ -130,18 +130,20 @@ namespace SymeFen.Core.Location.Droid
             if (bestProvider == null)
             {
                _listener.LocationChangedCallback(null);
-               return;
+               return false;
             }
 
             if (_locationManager.IsProviderEnabled(bestProvider))
             {
                 _locationManager.RequestLocationUpdates(bestProvider, 0, 0, _listener, Looper.MainLooper);
-                
+                return true;
             }
             else
             {
                 _listener.LocationChangedCallback(null);
             }
+
+            return false;
         }
 
         public void MonitorLocation(Action<Coordinate> locationUpdatedHandler)
@@ -151,8 +153,11 @@ namespace SymeFen.Core.Location.Droid
 
             if (!_isUpdatingLocation)
             {
-                InitializeLocationManager((Android.Locations.Location location) =>
+                _isUpdatingLocation = InitializeLocationManager((Android.Locations.Location location) =>
                 {
+                    if (location == null) // no provider could be had: updates were not requested
+                        return;
+
                     this.IsDriving = location.Speed >= DRIVING_THRESHOLD; // My loosely tested method for finding if the driver is driving seems. may want to refine with more tests.
 
                     if (_locationCallback != null)
@@ -170,8 +175,6 @@ namespace SymeFen.Core.Location.Droid
                         _locationCallback(coords);
                     }
                 });
-
-                _isUpdatingLocation = true;
             }
         }
 
