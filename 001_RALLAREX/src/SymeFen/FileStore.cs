@@ -116,6 +116,13 @@ namespace SymeFen
         {
             using (IsolatedStorageFile fileStore = IsolatedStorageFile.GetUserStoreForApplication())
             {
+                if (recursive)
+                {
+                    foreach (var file in fileStore.GetFileNames(Path.Combine(folderPath, "*")))
+                        fileStore.DeleteFile(Path.Combine(folderPath, file));
+                    foreach (var folder in fileStore.GetDirectoryNames(Path.Combine(folderPath, "*")))
+                        DeleteFolder(Path.Combine(folderPath, folder), true);
+                }
                 fileStore.DeleteDirectory(folderPath);
             }
         }
@@ -317,7 +324,7 @@ namespace SymeFen
         {
             // The count rises before Enter, so it also includes writers still waiting for the
             // lock.
-            ++m_referenceCount;
+            System.Threading.Interlocked.Increment(ref m_referenceCount);
             System.Threading.Monitor.Enter(m_SyncRoot);
         }
 
@@ -326,7 +333,7 @@ namespace SymeFen
         /// </summary>
         protected internal void UnlockContext()
         {
-            --m_referenceCount;
+            System.Threading.Interlocked.Decrement(ref m_referenceCount);
             System.Threading.Monitor.Exit(m_SyncRoot);
         }
 

@@ -283,7 +283,7 @@ namespace RALLAREX.OBRORO.Tests.Jobs
         }
 
         // The app's files in the phone's Documents folder, read while the app may be writing them.
-        static string ReadPhoneFile(Phone phone, string path)
+        internal static string ReadPhoneFile(Phone phone, string path)
         {
             for (var tries = 0; ; tries++)
             {

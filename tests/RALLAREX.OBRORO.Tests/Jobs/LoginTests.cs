@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -36,9 +37,18 @@ namespace RALLAREX.OBRORO.Tests.Jobs
                 phone.WaitFor("You are running an older version of the application.");
                 phone.Do("tap ic_close.svg");
 
+                // while the app retries the unreachable server the screen keeps answering
                 phone.StopServer();
-                phone.LogIn();
+                var slowest = TimeSpan.Zero;
+                foreach (var command in new[] { "type \"Driver ID\" 1001", "type PIN 123456", "tap Log In" }.Concat(Enumerable.Repeat("screen", 100)))
+                {
+                    if (phone.Screen.Contains("Unable to reach the server.")) break;
+                    var clock = Stopwatch.StartNew();
+                    phone.Do(command);
+                    slowest = clock.Elapsed > slowest ? clock.Elapsed : slowest;
+                }
                 phone.WaitFor("Unable to reach the server.");
+                Assert.True(slowest < TimeSpan.FromSeconds(1.5), $"the screen took {slowest} to answer");
                 phone.Do("tap OK");
                 phone.StartServer();
 

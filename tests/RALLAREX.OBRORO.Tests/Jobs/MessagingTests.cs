@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
@@ -28,10 +29,13 @@ namespace RALLAREX.OBRORO.Tests.Jobs
             {
                 phone.LogInForTheDay();
                 phone.Do("sleep");
+                File.WriteAllText(Path.Combine(phone.Inbox, "0-new-kind.json"), "{ \"Metadata\": { \"Type\": \"NewKindOfPacket\" }, \"Body\": {} }");
                 phone.Drop("3-message-to-driver");
                 phone.WaitUntil(() => phone.Output.Contains("] Message from Dispatch: Please call dispatch when you reach the clinic."));
                 phone.Do("resume");
                 Assert.Contains("icon_messages_1.svg", phone.Screen);
+                Assert.Contains("0-new-kind.json as packet", phone.ServerLog);
+                Assert.DoesNotContain("Exception in CheckForPacketThread", FormsAndSessionTests.ReadPhoneFile(phone, "appcenter.log"));
 
                 var page = phone.Do("tap icon_messages_1.svg");
                 Assert.Contains("Please call dispatch when you reach the clinic. | [Button: OK]", page);

@@ -24,12 +24,13 @@ namespace RALLAREX.OBRORO.Tests.Jobs
         Process _server;
         readonly Process _host;
 
-        public Phone()
+        /// <param name="locale">The phone's language and region (e.g. sv_SE.UTF-8), else this machine's.</param>
+        public Phone(string locale = null)
         {
             Directory.CreateDirectory(Inbox);
             File.Copy(Path.Combine(Bin, "drivers.json"), DriversFile);
             StartServer();
-            _host = Start("Host.dll", $"--server {ServerUrl} --data \"{Path.Combine(_folder, "phone")}\"", _output);
+            _host = Start("Host.dll", $"--server {ServerUrl} --data \"{Path.Combine(_folder, "phone")}\"", _output, locale);
             WaitForOutput(0, line => line.StartsWith("+-"), 2);
         }
 
@@ -172,16 +173,18 @@ namespace RALLAREX.OBRORO.Tests.Jobs
             }
         }
 
-        Process Start(string program, string arguments, List<string> output)
+        Process Start(string program, string arguments, List<string> output, string locale = null)
         {
-            var process = Process.Start(new ProcessStartInfo("dotnet", $"\"{Path.Combine(Bin, program)}\" {arguments}")
+            var start = new ProcessStartInfo("dotnet", $"\"{Path.Combine(Bin, program)}\" {arguments}")
             {
                 RedirectStandardInput = true,
                 RedirectStandardOutput = true,
                 RedirectStandardError = true,
                 UseShellExecute = false,
                 WorkingDirectory = _folder
-            });
+            };
+            if (locale != null) start.Environment["LC_ALL"] = locale;
+            var process = Process.Start(start);
             DataReceivedEventHandler add = (s, e) =>
             {
                 if (e.Data == null) return;

@@ -140,7 +140,8 @@ namespace RALLAREX.OBRORO.Tests.Jobs
         [Fact]
         public void LocationFixesReachTheServerAndTheCurrentStopsGeofenceArrives()
         {
-            using (var phone = new Phone())
+            // a phone in Swedish, whose numbers take a comma and a minus sign of their own
+            using (var phone = new Phone("sv_SE.UTF-8"))
             {
                 phone.GoOnline();
                 phone.Do("location 39.7 -89.6 10");
@@ -204,6 +205,16 @@ namespace RALLAREX.OBRORO.Tests.Jobs
                 Assert.True(offerViewModel.CallOfferExpired);
                 Assert.Equal(page == "CallOfferView" ? new[] { "PostedView" } : new string[0], navigation.Pages);
             }
+
+            // a new offer gets its whole time, not what was left of the one before it
+            var viewModel = new CallOfferViewModel();
+            typeof(CallOfferViewModel).GetField("_timerTimeOut", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(viewModel, 3000);
+            viewModel.CallOfferItem = Sample<IncomingCallOffer>("1-service-offer");
+            Thread.Sleep(2000);
+            viewModel.CallOfferItem = Sample<IncomingCallOffer>("1-service-offer");
+            Thread.Sleep(1500);
+            Assert.NotNull(viewModel.CallOfferItem);
+            viewModel.ResetViewModel();
         }
 
         [Fact]
@@ -222,10 +233,12 @@ namespace RALLAREX.OBRORO.Tests.Jobs
             Assert.Equal(new[] { false, true, false }, stops.Select(s => s.IsCurrentStop));
             Assert.Equal(new[] { true, true, false }, stops.Select(s => s.CanArrive));
 
-            // the server sends the trip again: what the driver did is kept
+            // the server sends the trip again: what the driver did is kept, and so is the call-out answer for the next stop
+            stops[1].PassengerTripStopPUs[0].CallOutResponse = "Rider answered: coming out in 2 minutes.";
             var merged = stored.Merge(Sample<IncomingCallInformation>("8-service-information-shared-ride"));
             merged.Body.VehicleTrip.RefreshVehicleTripStopProperties();
             Assert.Equal(StopStatusType.Completed, merged.Body.VehicleTrip.VehicleTripStops[0].PassengerTripStopPUs[0].StopStatus);
+            Assert.Equal("Rider answered: coming out in 2 minutes.", merged.Body.VehicleTrip.VehicleTripStops[1].PassengerTripStopPUs[0].CallOutResponse);
             Assert.Equal(7002, merged.Body.VehicleTrip.CurrentVehicleTripStopId);
 
             // Bob is a no-show: his drop-off and the stop left empty go
@@ -238,6 +251,12 @@ namespace RALLAREX.OBRORO.Tests.Jobs
             merged.Body.VehicleTrip.VehicleTripStops[1].PassengerTripStopDOs[0].StopStatus = StopStatusType.Completed;
             merged.Body.VehicleTrip.RefreshVehicleTripStopProperties();
             Assert.True(merged.Body.VehicleTrip.Completed);
+
+            // a stop whose riders are all done is done, whatever the stops before it
+            var resent = Sample<IncomingCallInformation>("8-service-information-shared-ride").Body.VehicleTrip;
+            resent.VehicleTripStops[2].PassengerTripStopDOs[0].StopStatus = StopStatusType.Completed;
+            resent.RefreshVehicleTripStopProperties();
+            Assert.Equal(StopStatusType.Completed, resent.VehicleTripStops[2].VtsStatus);
         }
 
         // Accepts the offer of sample 1 and receives the trip of the given sample

@@ -104,8 +104,8 @@ namespace SymeFen.Core.Logging
             SessionId = reader.ReadString();
             this.EventData = reader.ReadString();
 
-            this.TimeGenerated = new DateTime(reader.ReadInt64());
-            this.TimeWritten = new DateTime(reader.ReadInt64());
+            this.TimeGenerated = new DateTime(reader.ReadInt64(), DateTimeKind.Utc).ToLocalTime();
+            this.TimeWritten = new DateTime(reader.ReadInt64(), DateTimeKind.Utc).ToLocalTime();
 
             //Read in device info from serialized text
             this.DeviceInfo = DeviceInfo.Deserialize(reader.ReadString());

@@ -229,7 +229,7 @@ namespace Symefen.Mobile.Analytics
             }
             if (seconds >= 0.1)
             {
-                return ".1s-5s";
+                return ".1s-.5s";
             }
             return "<.1s";
         }

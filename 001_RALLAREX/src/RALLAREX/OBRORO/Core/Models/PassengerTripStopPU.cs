@@ -392,7 +392,7 @@ namespace RALLAREX.OBRORO.Core.Models
                 bool wcAttrib = CEPCapacity == "WC";
                 if (!wcAttrib) //If wc is selected, we don't have to check for the attributes, because we already have it
                               //optimized for speed
-                    wcAttrib = Riders.Any(x => x.VehicleAttributes.Count > 0);
+                    wcAttrib = Riders != null && Riders.Any(x => x.VehicleAttributes?.Count > 0);
                 return wcAttrib;
             }
         }

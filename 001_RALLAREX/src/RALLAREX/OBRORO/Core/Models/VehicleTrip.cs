@@ -75,11 +75,11 @@ namespace RALLAREX.OBRORO.Core.Models
 
         public void RefreshVehicleTripStopProperties()
         {
-            bool stopStatus = true;
             VehicleTripStop previousStop = null;
 
             foreach (var VehicleTripStop in VehicleTripStops)
             {
+                bool stopStatus = true;
 
                 foreach (var passenger in VehicleTripStop.PassengerTripStopPUs)
                 {

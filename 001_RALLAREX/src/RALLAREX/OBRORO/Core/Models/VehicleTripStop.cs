@@ -66,11 +66,11 @@ namespace RALLAREX.OBRORO.Core.Models
 				value = value.OrderBy(x => x.Ordinal).ToList();
 
 				//first we remove any items that no longer part of the bigger list
-				foreach (var item in PassengerTripStopsCombined)
+				foreach (var item in PassengerTripStopsCombined.ToList())
 				{
 					if (item is PassengerTripStopPU)
 						continue;
-					if (value.Find(o => o != null && o.PassengerTripStopID == (item as PassengerTripStopDO).PassengerTripStopID) == null && item.GetType().IsAssignableFrom(typeof(System.Collections.Generic.List<PassengerTripStopDO>)))
+					if (value.Find(o => o != null && o.PassengerTripStopID == (item as PassengerTripStopDO).PassengerTripStopID) == null && item is PassengerTripStopDO)
 						PassengerTripStopsCombined.Remove(item);
 				}
 
@@ -111,11 +111,11 @@ namespace RALLAREX.OBRORO.Core.Models
 				value = value.OrderBy(x => x.Ordinal).ToList();
 
 				//first we remove any items that no longer part of the bigger list
-				foreach (var item in PassengerTripStopsCombined)
+				foreach (var item in PassengerTripStopsCombined.ToList())
 				{
 					if (item is PassengerTripStopDO)
 						continue;
-					if (value.Find(o => o != null && o.PassengerTripStopID == (item as PassengerTripStopPU).PassengerTripStopID) == null && item.GetType().IsAssignableFrom(typeof(System.Collections.Generic.List<PassengerTripStopPU>)))
+					if (value.Find(o => o != null && o.PassengerTripStopID == (item as PassengerTripStopPU).PassengerTripStopID) == null && item is PassengerTripStopPU)
 						PassengerTripStopsCombined.Remove(item);
 				}
 

@@ -256,16 +256,16 @@ namespace RALLAREX.OBRORO.Core.Services
             var typeMatch = typeRegex.Match(packet);
             string typeString = null;
 
-            if (typeMatch.Groups.Count == 2)
+            if (typeMatch.Success)
                 typeString = typeMatch.Groups[1].Value;
 
-            if (typeString == null)
+            if (typeString == null || !Enum.TryParse(typeString, out PacketType packetType))
             {
                 AnalyticsService.Checkpoint("Null Packet Type Found", new Dictionary<string, string>() { { "PacketType", packet } });
                 return null;
             }
 
-            return (PacketType)Enum.Parse(typeof(PacketType), typeString);
+            return packetType;
         }
 
         private int GetPacketIdFromRawPacket(string packet)

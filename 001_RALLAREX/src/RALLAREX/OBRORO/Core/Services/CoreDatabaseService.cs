@@ -163,24 +163,25 @@ namespace RALLAREX.OBRORO.Core.Services
 				connection.ExecuteScalar<int>($"PRAGMA cipher_license = '{SQLCipherKey.KEY}';");
 
 				//Delete messages more than 7 days old
-				var deleteMessagesSql = "DELETE FROM messages WHERE ObroroLocalTimeUTC > (SELECT DATETIME('now','-7 day'))";
+				var deleteMessagesSql = "DELETE FROM messages WHERE ObroroLocalTimeUTC < ?";
 
-				var cmd = connection.CreateCommand(deleteMessagesSql);
+				var cmd = connection.CreateCommand(deleteMessagesSql, DateTime.UtcNow.AddDays(-7));
 				cmd.ExecuteNonQuery();
 
 
 				//Compact the database file periodically which is entirely dependent on how often the application runs.
 				var lastMaintained = settings.DatabaseLastMaintainedDate;
+				var maintenanceDue = DateTime.Now.Date.Subtract(lastMaintained.Date).TotalDays > 7;
 
-				if (lastMaintained.Date != DateTime.MinValue.Date &&
-				    DateTime.Now.Date.Subtract(lastMaintained.Date).TotalDays > 7)
+				if (lastMaintained.Date != DateTime.MinValue.Date && maintenanceDue)
 				{
 					connection.CreateCommand("VACUUM;").ExecuteNonQuery();
 				}
 
 				connection.Close();
 
-				settings.DatabaseLastMaintainedDate = DateTime.Now;
+				if (maintenanceDue)
+					settings.DatabaseLastMaintainedDate = DateTime.Now;
 			}
 		}
 

@@ -112,6 +112,7 @@ namespace RALLAREX.OBRORO.Core.Services
         public void StopMonitoringService()
         {
             _GpsService.StopMonitoringLocation();
+            _GpsService.LocationEnabledChanged -= LocationEnabledChangedHandler;
 
             _isMonitoringLocation = false;
         }
@@ -137,6 +138,7 @@ namespace RALLAREX.OBRORO.Core.Services
         public void RequestionLocationSupport()
         {
             _GpsService.LocationEnabledChanged -= LocationEnabledChangedHandler;
+            _isMonitoringLocation = false;
             _GpsService.RequestLocationAccess();
         }
     }

@@ -108,7 +108,7 @@ namespace RALLAREX.OBRORO.Core.Services
                             }
                             );
 
-                        System.Threading.Thread.Sleep(waitMilliseconds);
+                        await Task.Delay(waitMilliseconds);
                     }
                     else
                     {
@@ -265,6 +265,7 @@ namespace RALLAREX.OBRORO.Core.Services
                         if (sendQueueItem == null)
                         {
                             LogManager.Trace("No packet to send in PostPacketThread even though count in database is {0}", totalInQueue);
+                            totalInQueue = DatabaseService.SendQueueTable.TotalAsyncPacketsInQueue;
                         }
                         else
                         {
@@ -353,7 +354,8 @@ namespace RALLAREX.OBRORO.Core.Services
                     MessagingService.Send(new PacketInQueueMessage { Count = totalInQueue });
                     lock (_syncRoot)
                     {
-                        Monitor.Wait(_syncRoot);
+                        if (_liveLoops.Contains(loopId) && DatabaseService.SendQueueTable.TotalAsyncPacketsInQueue == 0)
+                            Monitor.Wait(_syncRoot);
                     }
                 }
             }

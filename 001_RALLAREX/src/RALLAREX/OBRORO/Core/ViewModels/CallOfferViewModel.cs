@@ -80,7 +80,7 @@ namespace RALLAREX.OBRORO.Core.ViewModels
                    if (this.CurrentDriverState == StateChangeType.NotPosted)
                    {
                        await this.SetToPostedState();
-                       if (CurrentDriverState == StateChangeType.NotPosted)
+                       if (CurrentDriverState == StateChangeType.NotPosted || CallOfferItem == null)
                        {
                            return;
                        }
@@ -124,7 +124,7 @@ namespace RALLAREX.OBRORO.Core.ViewModels
                    if (this.CurrentDriverState == StateChangeType.NotPosted)
                    {
                        await this.SetToPostedState();
-                       if (CurrentDriverState == StateChangeType.NotPosted)
+                       if (CurrentDriverState == StateChangeType.NotPosted || CallOfferItem == null)
                        {
                            return;
                        }
@@ -161,6 +161,7 @@ namespace RALLAREX.OBRORO.Core.ViewModels
                 _callOfferShown = false;
                 if (value != null)
                 {
+                    this.KillTimer();
                     this.StartTimer();
                 }
 
@@ -273,6 +274,7 @@ namespace RALLAREX.OBRORO.Core.ViewModels
         {
             base.ResetViewModel();
 
+            this.KillTimer();
             this._CallOfferItem = null;
         }
 

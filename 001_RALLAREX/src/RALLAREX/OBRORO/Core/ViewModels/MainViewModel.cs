@@ -158,7 +158,7 @@ namespace RALLAREX.OBRORO.Core.ViewModels
                     return offerTripName;
                 }
 
-                return CurrentCallInformation.Body.VehicleTrip.TripDetails.Client;
+                return CurrentCallInformation?.Body.VehicleTrip.TripDetails.Client;
             }
         }
 
@@ -462,9 +462,10 @@ namespace RALLAREX.OBRORO.Core.ViewModels
             IsLoading = true;
             _serviceInfoLoadingCts?.Cancel();
             _serviceInfoLoadingCts = new CancellationTokenSource();
+            var token = _serviceInfoLoadingCts.Token;
             Task.Run(async () =>
             {
-                await Task.Delay(_serviceInformationWaitSeconds * 1000, _serviceInfoLoadingCts.Token);
+                await Task.Delay(_serviceInformationWaitSeconds * 1000, token);
                 CancelServiceInfoLoading();
             });
         }

@@ -151,6 +151,8 @@ namespace RALLAREX.OBRORO.Core.ViewModels
 
 		private async void AutoNavigateBack(PassengerTripStopDO item)
 		{
+			if(NavigationService.CurrentPageKey != "PassengerTripStopDetailsView")
+				return;
 			var call = SimpleIoc.Default.GetInstance<MainViewModel>().CurrentCallInformation;
 			if (call == null) return;
 			foreach (var vts in call.Body.VehicleTrip.VehicleTripStops)

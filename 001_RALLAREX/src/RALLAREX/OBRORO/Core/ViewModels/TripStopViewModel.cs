@@ -726,7 +726,7 @@ namespace RALLAREX.OBRORO.Core.ViewModels
                             var response = await PostPacketService.SendPacket(noLoadPacket);
                             if (!string.IsNullOrEmpty(response))
                             {
-                                NoShowTappedCommand.Execute(item);
+                                NoShowTappedCommand.Execute(pvm);
                             }
                             else
                             {
@@ -759,7 +759,7 @@ namespace RALLAREX.OBRORO.Core.ViewModels
                     var response = await PostPacketService.SendPacket(packet);
                     if (!string.IsNullOrEmpty(response))
                     {
-                        NoShowTappedCommand.Execute(item);
+                        NoShowApprovedHandler(item);
                     }
                     else
                     {

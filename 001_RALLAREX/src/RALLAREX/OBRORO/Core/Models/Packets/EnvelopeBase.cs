@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using GalaSoft.MvvmLight.Ioc;
 using SymeFen;
 using SymeFen.Core;
@@ -58,13 +59,13 @@ namespace RALLAREX.OBRORO.Core.Models.Packets
             {
                 new KeyValuePair<string, string>("LocalTimeUTC", e.LocalTimeUTC.ToString("o")),
                 new KeyValuePair<string, string>("TickCount", e.TickCount.ToString()),
-                new KeyValuePair<string, string>("Latitude", e.Latitude.ToString()),
-                new KeyValuePair<string, string>("Longitude", e.Longitude.ToString()),
+                new KeyValuePair<string, string>("Latitude", e.Latitude.ToString(CultureInfo.InvariantCulture)),
+                new KeyValuePair<string, string>("Longitude", e.Longitude.ToString(CultureInfo.InvariantCulture)),
                 new KeyValuePair<string, string>("GPSLock", e.GPSLock.ToString()),
-                new KeyValuePair<string, string>("GPSAccuracyMeters", e.GPSAccuracyMeters.ToString()),
+                new KeyValuePair<string, string>("GPSAccuracyMeters", e.GPSAccuracyMeters.ToString(CultureInfo.InvariantCulture)),
                 new KeyValuePair<string, string>("AdmissionToken", e.AdmissionToken == null ? "" : e.AdmissionToken.ToString()),
                 new KeyValuePair<string, string>("ContextCode", e.ContextCode == null ? "" : e.ContextCode.ToString()),
-                new KeyValuePair<string, string>("Heading", e.Heading.ToString())
+                new KeyValuePair<string, string>("Heading", e.Heading.ToString(CultureInfo.InvariantCulture))
             };
 
             e.AddHeadersToRequestInternal(headers);

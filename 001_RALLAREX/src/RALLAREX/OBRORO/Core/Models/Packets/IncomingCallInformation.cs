@@ -16,9 +16,7 @@ namespace RALLAREX.OBRORO.Core.Models.Packets
                     if (callsvts.VehicleTripStopID == storedvts.VehicleTripStopID)
                     {
                         callsvts.ActualArrivalTime = storedvts.ActualArrivalTime;
-                        if (storedvts.VtsStatus == StopStatusType.Incomplete)
-                            break;
-                        else
+                        if (storedvts.VtsStatus != StopStatusType.Incomplete)
                             callsvts.VtsStatus = storedvts.VtsStatus;
                         foreach (var callppdo in callsvts.PassengerTripStopDOs)
                         {

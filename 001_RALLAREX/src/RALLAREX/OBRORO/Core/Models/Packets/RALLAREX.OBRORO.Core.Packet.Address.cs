@@ -1,5 +1,6 @@
 using Newtonsoft.Json;
 using System;
+using System.Globalization;
 
 namespace RALLAREX.OBRORO.Core.Models.Packets
 {
@@ -14,7 +15,7 @@ namespace RALLAREX.OBRORO.Core.Models.Packets
         [JsonIgnore]
         public double LongitudeFixed { get { return ((double)Longitude) / 1000000.0; } }
         [JsonIgnore]
-        public string AsCoordinatesString { get { return (Latitude/1000000.0).ToString() + "," + (Longitude/1000000.0).ToString(); } }
+        public string AsCoordinatesString { get { return (Latitude/1000000.0).ToString(CultureInfo.InvariantCulture) + "," + (Longitude/1000000.0).ToString(CultureInfo.InvariantCulture); } }
         
         [JsonIgnore]
         public string DescriptionForUI

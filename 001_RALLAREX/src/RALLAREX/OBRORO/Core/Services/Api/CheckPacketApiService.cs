@@ -61,7 +61,7 @@ namespace RALLAREX.OBRORO.Core.Services.Api
         public async Task<EntityResultArgs<string>> AcknowledgePacket(AckRequestPacket packet)
         {
             var url = packet.UriPart;
-            var trackHandle = TrackAnalyticsApiStart(url, HttpMethod.Get.ToString());
+            var trackHandle = TrackAnalyticsApiStart(url, HttpMethod.Post.ToString());
 
             var packetID = packet.Envelope.PacketID.ToString();
             AddCustomHeaders(packet.GetRequestEnvelopeForHeaders());
@@ -78,7 +78,7 @@ namespace RALLAREX.OBRORO.Core.Services.Api
                 {
                     if (!ExceptionIsKnown(returnValue.Error))
                     {
-                        TrackAnalyticsException(returnValue.Error, url, HttpMethod.Get.ToString());
+                        TrackAnalyticsException(returnValue.Error, url, HttpMethod.Post.ToString());
                     }
                     return new EntityResultArgs<string>(returnValue.Error);
                 }
@@ -87,7 +87,7 @@ namespace RALLAREX.OBRORO.Core.Services.Api
             }
             finally
             {
-                TrackAnalyticsApiEnd(trackHandle, url, HttpMethod.Get.ToString(), returnValue.Result, new Dictionary<string, string> { { "PacketID", packetID } });
+                TrackAnalyticsApiEnd(trackHandle, url, HttpMethod.Post.ToString(), returnValue.Result, new Dictionary<string, string> { { "PacketID", packetID } });
             }
         }
 

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Net.Http;
 
@@ -64,10 +65,10 @@ namespace RALLAREX.OBRORO.Core.Services.Api
             }
 
             var info = (RallarexDeviceInfo)SimpleIoc.Default.GetInstance<DeviceInfo>();
-            request.Headers.AddOrUpdate(RequestHeaders.LATITUDE_KEY, info.Latitude.ToString());
-            request.Headers.AddOrUpdate(RequestHeaders.LONGITUDE_KEY, info.Longitude.ToString());
+            request.Headers.AddOrUpdate(RequestHeaders.LATITUDE_KEY, info.Latitude.ToString(CultureInfo.InvariantCulture));
+            request.Headers.AddOrUpdate(RequestHeaders.LONGITUDE_KEY, info.Longitude.ToString(CultureInfo.InvariantCulture));
             request.Headers.AddOrUpdate(RequestHeaders.GPS_LOCK_KEY, info.GpsLock.ToString());
-            request.Headers.AddOrUpdate(RequestHeaders.GPS_ACCURACY_METER_KEY, info.GpsAccuracyMeters.ToString());
+            request.Headers.AddOrUpdate(RequestHeaders.GPS_ACCURACY_METER_KEY, info.GpsAccuracyMeters.ToString(CultureInfo.InvariantCulture));
             request.Headers.AddOrUpdate(RequestHeaders.TICK_COUNT_KEY, info.TickCount.ToString());
             request.Headers.AddOrUpdate(RequestHeaders.LOCAL_TIME_UTC_KEY, info.LocalTimeUtc);
             request.Headers.AddOrUpdate(RequestHeaders.HOST_NAME_KEY, info.HostName);
