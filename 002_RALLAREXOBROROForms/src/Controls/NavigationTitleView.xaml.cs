@@ -38,6 +38,27 @@ namespace RALLAREX.OBRORO.Forms.Controls
             }
         }
 
+        protected override void OnParentSet()
+        {
+            base.OnParentSet();
+
+            // The view model outlives the page: follow it only while the page shows
+            if (Parent is Page page)
+            {
+                page.Appearing += (s, e) =>
+                {
+                    _viewModel.PropertyChanged -= ViewModel_PropertyChanged;
+                    _viewModel.PropertyChanged += ViewModel_PropertyChanged;
+                    HandleIsCallOfferActive();
+                };
+                page.Disappearing += (s, e) =>
+                {
+                    _viewModel.PropertyChanged -= ViewModel_PropertyChanged;
+                    AnimationExtensions.AbortAnimation(this, _carScaleAnimation);
+                };
+            }
+        }
+
         protected override void OnBindingContextChanged()
         {
             base.OnBindingContextChanged();

@@ -8,7 +8,9 @@ namespace RALLAREX.OBRORO.Forms.Controls
 
         public PleaseWaitLabel()
         {
-            Device.StartTimer(new TimeSpan(0, 0, 1), CallBack);
+            // The timer holds the label weakly, so it stops once the label is gone
+            var label = new WeakReference<PleaseWaitLabel>(this);
+            Device.StartTimer(new TimeSpan(0, 0, 1), () => label.TryGetTarget(out var target) && target.CallBack());
         }
 
         private bool CallBack()

@@ -66,7 +66,7 @@ namespace RALLAREX.OBRORO.Forms.Views {
 
         private void ScrollToBottom(bool animate = true) {
             if (_messagesViewModel.Messages.Count > 0) {
-                MessageListView.ScrollTo(_messagesViewModel.Messages.Count - 1, 0, ScrollToPosition.End, false);
+                MessageListView.ScrollTo(_messagesViewModel.Messages.Count - 1, 0, ScrollToPosition.End, animate);
             }
         }
     }
