@@ -58,7 +58,7 @@ namespace RALLAREX.OBRORO.Droid.Platform
         {
             Intent buttonsIntent = new Intent(this, typeof(RALLAREX.OBRORO.Forms.Droid.MainActivity));
             buttonsIntent.SetFlags(ActivityFlags.SingleTop);
-            PendingIntent buttonsPendingIntent = PendingIntent.GetActivity(this, 1003, buttonsIntent, PendingIntentFlags.UpdateCurrent);
+            PendingIntent buttonsPendingIntent = PendingIntent.GetActivity(this, 1003, buttonsIntent, PendingIntentFlags.UpdateCurrent | PendingIntentFlags.Immutable);
 
             return new AndroidXNotification.Builder(this, SUMMARY_CHANNEL)
                 .SetAutoCancel(true)
@@ -77,7 +77,7 @@ namespace RALLAREX.OBRORO.Droid.Platform
             Intent buttonsIntent = new Intent(this, typeof(RALLAREX.OBRORO.Forms.Droid.MainActivity));
             buttonsIntent.AddFlags(ActivityFlags.SingleTop);
             buttonsIntent.SetAction(action);
-            PendingIntent buttonsPendingIntent = PendingIntent.GetActivity(this, requestCode, buttonsIntent, PendingIntentFlags.UpdateCurrent);
+            PendingIntent buttonsPendingIntent = PendingIntent.GetActivity(this, requestCode, buttonsIntent, PendingIntentFlags.UpdateCurrent | PendingIntentFlags.Immutable);
 
             Notification ret = new AndroidXNotification.Builder(this, DEFAULT_CHANNEL)
                 .SetAutoCancel(true)

@@ -1,3 +1,4 @@
+using Android.App;
 using Android.Content;
 using Android.Media;
 using RALLAREX.OBRORO.Core.Interfaces;
@@ -35,7 +36,7 @@ namespace RALLAREX.OBRORO.Droid.Platform
 
             try
             {
-                AudioManager audioManager = (AudioManager)MainActivity.Instance.GetSystemService(Context.AudioService);
+                AudioManager audioManager = (AudioManager)Application.Context.GetSystemService(Context.AudioService);
 
                 var ringerMode = audioManager.RingerMode;
 
@@ -50,7 +51,7 @@ namespace RALLAREX.OBRORO.Droid.Platform
 
                 if (fileName == GetDefaultNotificationSoundPath)
                 {
-                    _player = MediaPlayer.Create(MainActivity.Instance, RingtoneManager.GetDefaultUri(RingtoneType.Notification));
+                    _player = MediaPlayer.Create(Application.Context, RingtoneManager.GetDefaultUri(RingtoneType.Notification));
                 }
                 else
                 {

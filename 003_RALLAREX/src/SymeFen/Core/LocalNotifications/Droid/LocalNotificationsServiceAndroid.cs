@@ -59,7 +59,7 @@ namespace SymeFen.Core.LocalNotifications.Droid
                             notificationIntent.PutExtra(NotificationPublisher.NOTIFICATION_ID, AlertActionToNotificationId(alertAction));
                             notificationIntent.PutExtra(NotificationPublisher.NOTIFICATION, n);
 
-                            PendingIntent pendingIntent = PendingIntent.GetBroadcast(Application.Context, 0, notificationIntent, PendingIntentFlags.UpdateCurrent);
+                            PendingIntent pendingIntent = PendingIntent.GetBroadcast(Application.Context, AlertActionToNotificationId(alertAction), notificationIntent, PendingIntentFlags.UpdateCurrent | PendingIntentFlags.Immutable);
 
 
                             AlarmManager alarmManager = (AlarmManager)Application.Context.GetSystemService(Context.AlarmService);

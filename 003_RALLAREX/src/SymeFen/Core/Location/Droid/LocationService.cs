@@ -87,6 +87,7 @@ namespace SymeFen.Core.Location.Droid
         {
             bool locationFound = false;
             Coordinate ret = null;
+            var monitoringListener = _listener;
 
             InitializeLocationManager((Android.Locations.Location loc) =>
             {
@@ -95,6 +96,8 @@ namespace SymeFen.Core.Location.Droid
 
                 locationFound = true;
             });
+            var listener = _listener;
+            _listener = monitoringListener;
 
             var stTimeoutTime = TimeSpan.FromTicks(DateTime.Now.Ticks);
             return Task.Run(async () =>
@@ -111,7 +114,7 @@ namespace SymeFen.Core.Location.Droid
                         break;
                 }
 
-                _locationManager.RemoveUpdates(_listener);
+                _locationManager.RemoveUpdates(listener);
                 return ret;
             });
         }
@@ -158,7 +161,7 @@ namespace SymeFen.Core.Location.Droid
                     if (location == null) // no provider could be had: updates were not requested
                         return;
 
-                    this.IsDriving = location.Speed >= DRIVING_THRESHOLD; // My loosely tested method for finding if the driver is driving seems. may want to refine with more tests.
+                    this.IsDriving = location.Speed > DRIVING_THRESHOLD; // My loosely tested method for finding if the driver is driving seems. may want to refine with more tests.
 
                     if (_locationCallback != null)
                     {

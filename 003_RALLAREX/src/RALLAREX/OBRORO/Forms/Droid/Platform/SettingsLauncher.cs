@@ -16,7 +16,7 @@ namespace RALLAREX.OBRORO.Forms.Droid.Platform
 		{
                 var settingsLaunchIntent = new Intent(Settings.ActionLocationSourceSettings);
                 settingsLaunchIntent.SetFlags(ActivityFlags.ClearTop);
-                settingsLaunchIntent.SetFlags(ActivityFlags.NewTask);
+                settingsLaunchIntent.AddFlags(ActivityFlags.NewTask);
                 ((global::Xamarin.Forms.Platform.Android.FormsAppCompatActivity)MainActivity.Instance).StartActivity(settingsLaunchIntent);
                 MainActivity.Instance.FinishActivity(1021);
             }
