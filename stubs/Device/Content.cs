@@ -48,6 +48,8 @@ namespace Android.Content
 
         public string GetString(int resId) => Phone.Strings[resId];
 
+        public int GetColor(int id) => Phone.Colors[id];
+
         public virtual Java.Lang.Object GetSystemService(string name) => SystemServices.TryGetValue(name, out var service) ? service : null;
 
         public virtual Intent RegisterReceiver(BroadcastReceiver receiver, IntentFilter filter)

@@ -38,12 +38,13 @@ namespace Android.Runtime
 
         public static string DataDirectory { get; set; } = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
 
-        // The installed app as its manifest describes it (the Host fills these from the manifest and strings.xml).
+        // The installed app as its manifest describes it (the Host fills these from the manifest, strings.xml and colors.xml).
         public static string AppName { get; set; } = Assembly.GetEntryAssembly()?.GetName().Name;
         public static string PackageName { get; set; } = Assembly.GetEntryAssembly()?.GetName().Name.ToLowerInvariant();
         public static string VersionString { get; set; } = "1.0";
         public static string BuildString { get; set; } = "1";
         public static Dictionary<int, string> Strings { get; } = new Dictionary<int, string>();
+        public static Dictionary<int, int> Colors { get; } = new Dictionary<int, int>();
 
         static bool networkOn = true;
         public static bool NetworkOn

@@ -66,6 +66,12 @@ namespace Host
             {
                 Phone.Strings[(int)id.GetValue(null)] = strings[id.Name];
             }
+            var colors = XDocument.Load(Path.Combine(AppContext.BaseDirectory, "Resources", "values", "colors.xml")).Root
+                .Elements("color").ToDictionary(e => (string)e.Attribute("name"), e => (int)Convert.ToUInt32(e.Value.TrimStart('#'), 16));
+            foreach (var id in app.GetType("RALLAREX.OBRORO.Resource+Color").GetFields())
+            {
+                Phone.Colors[(int)id.GetValue(null)] = colors[id.Name];
+            }
 
             var application = manifest.Element("application");
             var label = (string)application.Attribute(AndroidNs + "label");

@@ -65,7 +65,7 @@ namespace RALLAREX.OBRORO.Droid.Platform
                 .SetOngoing(true)
                 .SetContentTitle(title)
                 .SetContentText(text)
-                .SetColor(Resource.Color.pink)
+                .SetColor(GetColor(Resource.Color.pink))
                 .SetSmallIcon(Resource.Mipmap.ic_launcher_round)
                 .SetContentIntent(buttonsPendingIntent)
                 .Build();
