@@ -58,7 +58,7 @@ namespace RALLAREX.OBRORO.Droid.Platform
         {
             Intent buttonsIntent = new Intent(this, typeof(RALLAREX.OBRORO.Forms.Droid.MainActivity));
             buttonsIntent.SetFlags(ActivityFlags.SingleTop);
-            PendingIntent buttonsPendingIntent = PendingIntent.GetActivity(this, 1003, buttonsIntent, PendingIntentFlags.UpdateCurrent | PendingIntentFlags.Immutable);
+            PendingIntent buttonsPendingIntent = PendingIntent.GetActivity(this, LocalNotificationServiceIdentifiers.APP_RUNNING_IN_BACKGROUND_NOTIFICATION_ID, buttonsIntent, PendingIntentFlags.UpdateCurrent | PendingIntentFlags.Immutable);
 
             return new AndroidXNotification.Builder(this, SUMMARY_CHANNEL)
                 .SetAutoCancel(true)
@@ -79,7 +79,7 @@ namespace RALLAREX.OBRORO.Droid.Platform
             buttonsIntent.SetAction(action);
             PendingIntent buttonsPendingIntent = PendingIntent.GetActivity(this, requestCode, buttonsIntent, PendingIntentFlags.UpdateCurrent | PendingIntentFlags.Immutable);
 
-            Notification ret = new AndroidXNotification.Builder(this, DEFAULT_CHANNEL)
+            return new AndroidXNotification.Builder(this, DEFAULT_CHANNEL)
                 .SetAutoCancel(true)
                 .SetOngoing(false)
                 .SetContentIntent(buttonsPendingIntent)
@@ -90,8 +90,6 @@ namespace RALLAREX.OBRORO.Droid.Platform
                 .SetPriority(NotificationCompat.PriorityMax)
                 .SetDefaults(NotificationCompat.DefaultAll)
                 .Build();
-
-            return ret;
         }
     }
 }
