@@ -19,7 +19,7 @@ namespace RALLAREX.OBRORO.Droid.Platform
         // DeviceInformation
         public static SymeFen.DeviceInfo Build()
         {
-            var info = new SymeFen.DeviceInfo
+            return new SymeFen.DeviceInfo
             {
                 DeviceUniqueId = GetDeviceUniqueId(),
                 DeviceModel = Android.OS.Build.Model,
@@ -36,7 +36,6 @@ namespace RALLAREX.OBRORO.Droid.Platform
                 ApplicationVersion = GetApplicationVersion(),
                 DeviceResolution = GetDeviceResolution(),
             };
-            return info;
         }
 
         static string GetDeviceUniqueId()

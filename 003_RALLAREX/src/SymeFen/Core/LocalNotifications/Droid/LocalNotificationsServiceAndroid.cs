@@ -29,8 +29,7 @@ namespace SymeFen.Core.LocalNotifications.Droid
         }
         public override void ShowLocalNotification(string alertAction, string alertBody, int timeToShowInSeconds, string soundName = null)
         {
-            var dis = SimpleIoc.Default.GetInstance<IDispatcher>();
-            dis.InvokeOnMainThread(() =>
+            SimpleIoc.Default.GetInstance<IDispatcher>().InvokeOnMainThread(() =>
             {
                 if (SymeFen.App.IsAppInBackground)
                 {

@@ -17,7 +17,7 @@ namespace RALLAREX.OBRORO.Forms.Droid.Platform
                 var settingsLaunchIntent = new Intent(Settings.ActionLocationSourceSettings);
                 settingsLaunchIntent.SetFlags(ActivityFlags.ClearTop);
                 settingsLaunchIntent.AddFlags(ActivityFlags.NewTask);
-                ((global::Xamarin.Forms.Platform.Android.FormsAppCompatActivity)MainActivity.Instance).StartActivity(settingsLaunchIntent);
+                MainActivity.Instance.StartActivity(settingsLaunchIntent);
                 MainActivity.Instance.FinishActivity(1021);
             }
 
