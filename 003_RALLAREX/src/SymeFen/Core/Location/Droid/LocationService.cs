@@ -106,8 +106,8 @@ namespace SymeFen.Core.Location.Droid
                 {
                     await Task.Delay(200);
 
-                    DateTime utcTime = DateTime.Now;
-                    TimeSpan timeoutExp = TimeSpan.FromTicks(utcTime.Ticks);
+                    DateTime now = DateTime.Now;
+                    TimeSpan timeoutExp = TimeSpan.FromTicks(now.Ticks);
                     timeoutExp = timeoutExp.Subtract(stTimeoutTime);
 
                     if (timeoutExp.TotalSeconds > 10) // Hard coded to 10 seconds, deal with it.
