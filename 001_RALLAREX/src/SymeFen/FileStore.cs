@@ -77,9 +77,9 @@ namespace SymeFen
             }
         }
 
-        public string PathCombine(string items0, string items1)
+        public string PathCombine(string path1, string path2)
         {
-            return Path.Combine(items0, items1);
+            return Path.Combine(path1, path2);
         }
 
         public void EnsureFolderExists(string folderPath)

@@ -58,7 +58,7 @@ namespace SymeFen.Platform
                 SimpleIoc.Default.Register(() =>
                 {
 
-                    var obj = new RallarexAppSettingsManager(SettingsPath(), s =>
+                    var settingsManager = new RallarexAppSettingsManager(SettingsPath(), s =>
                     {
                         s.LogPath = LogPath();
                         s.MaxLogFileSize = (10 * 1024) * 1000; // 10 MBS
@@ -114,9 +114,9 @@ namespace SymeFen.Platform
                         FirstTickCount = 0,
                         UseGzipCompression = true
                     };
-                    obj.SetApiUrl(BASE_URL);
-                    obj.ApiVersion = 1;
-                    return obj;
+                    settingsManager.SetApiUrl(BASE_URL);
+                    settingsManager.ApiVersion = 1;
+                    return settingsManager;
                 });
             }
 

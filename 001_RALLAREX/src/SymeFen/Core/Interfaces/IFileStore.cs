@@ -51,6 +51,6 @@ namespace SymeFen.Core.Interfaces
 
         Task WriteFileAsync(string path, string contents);
 
-        string PathCombine(string items0, string items1);
+        string PathCombine(string path1, string path2);
     }
 }

@@ -133,12 +133,12 @@ namespace Symefen.Mobile.Analytics
                 // Reference loops are skipped, and each member that throws while being read is
                 // marked handled. The serializer then omits that member instead of aborting the
                 // whole attachment.
-                var s = JsonConvert.SerializeObject(e, Formatting.None, new JsonSerializerSettings
+                var exceptionJson = JsonConvert.SerializeObject(e, Formatting.None, new JsonSerializerSettings
                 {
                     ReferenceLoopHandling = ReferenceLoopHandling.Ignore,
                     Error = (o, ev) => { ev.ErrorContext.Handled = true; }
                 });
-                Crashes.TrackError(e, AddGlobalEventProperties(metaData), ErrorAttachmentLog.AttachmentWithText(s, "Exception"));
+                Crashes.TrackError(e, AddGlobalEventProperties(metaData), ErrorAttachmentLog.AttachmentWithText(exceptionJson, "Exception"));
             }
             catch (Exception exce)
             {
@@ -154,22 +154,22 @@ namespace Symefen.Mobile.Analytics
             // Uses Add rather than the indexer, so metadata that already contains
             // "ExceptionMessage", "StackTrace" or an "InnerException…" key makes Add throw an
             // ArgumentException.
-            var a = GetProperties("CustomMessage", message, metaData);
-            a.Add("ExceptionMessage", e.Message);
-            a.Add("StackTrace", e.StackTrace);
+            var props = GetProperties("CustomMessage", message, metaData);
+            props.Add("ExceptionMessage", e.Message);
+            props.Add("StackTrace", e.StackTrace);
             var innerException = e.InnerException;
             // Inner exceptions are numbered from zero outward: the direct inner exception is
             // "InnerExceptionMessage0", its inner one "InnerExceptionMessage1", and so on.
             var count = 0;
             while (innerException != null)
             {
-                a.Add($"InnerExceptionMessage{count}", innerException.Message);
-                a.Add($"InnerStackTrace{count}", innerException.StackTrace);
+                props.Add($"InnerExceptionMessage{count}", innerException.Message);
+                props.Add($"InnerStackTrace{count}", innerException.StackTrace);
                 innerException = innerException.InnerException;
                 count = count + 1;
             }
 
-            Microsoft.AppCenter.Analytics.Analytics.TrackEvent("Exception", AddGlobalEventProperties(a));
+            Microsoft.AppCenter.Analytics.Analytics.TrackEvent("Exception", AddGlobalEventProperties(props));
         }
 
         private Dictionary<string, string> GetProperties(string propertyName, string propertyValue, Dictionary<string, string> metaData)
