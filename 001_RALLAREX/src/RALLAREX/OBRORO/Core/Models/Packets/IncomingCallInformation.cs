@@ -29,18 +29,18 @@ namespace RALLAREX.OBRORO.Core.Models.Packets
                                 }
                             }
                         }
-                        foreach (var callppdo in callsvts.PassengerTripStopPUs)
+                        foreach (var callpu in callsvts.PassengerTripStopPUs)
                         {
-                            foreach (var storedppdo in storedvts.PassengerTripStopPUs)
+                            foreach (var storedpu in storedvts.PassengerTripStopPUs)
                             {
-                                if (callppdo.PassengerTripStopID == storedppdo.PassengerTripStopID)
+                                if (callpu.PassengerTripStopID == storedpu.PassengerTripStopID)
                                 {
-                                    callppdo.StopStatus = storedppdo.StopStatus;
-                                    callppdo.CallOutSent = storedppdo.CallOutSent;
-                                    callppdo.NoShowSent = storedppdo.NoShowSent;
-                                    callppdo.NoShowApproved = storedppdo.NoShowApproved;
-                                    callppdo.CallOutResponse = storedppdo.CallOutResponse;
-                                    callppdo.NoShowAllowedYet = storedppdo.NoShowAllowedYet;
+                                    callpu.StopStatus = storedpu.StopStatus;
+                                    callpu.CallOutSent = storedpu.CallOutSent;
+                                    callpu.NoShowSent = storedpu.NoShowSent;
+                                    callpu.NoShowApproved = storedpu.NoShowApproved;
+                                    callpu.CallOutResponse = storedpu.CallOutResponse;
+                                    callpu.NoShowAllowedYet = storedpu.NoShowAllowedYet;
                                     break;
                                 }
                             }
@@ -70,8 +70,8 @@ namespace RALLAREX.OBRORO.Core.Models.Packets
                     foreach (var ppdo in toremove)
                     {
                         vts.PassengerTripStopDOs.Remove(ppdo);
-                        object thing = vts.PassengerTripStopsCombined.Find(o => o is PassengerTripStopDO && (o as PassengerTripStopDO).PassengerTripStopID == item.PassengerTripStopDOID);
-                        if(thing!=null)  vts.PassengerTripStopsCombined.Remove(thing);
+                        object combinedDropOff = vts.PassengerTripStopsCombined.Find(o => o is PassengerTripStopDO && (o as PassengerTripStopDO).PassengerTripStopID == item.PassengerTripStopDOID);
+                        if(combinedDropOff!=null)  vts.PassengerTripStopsCombined.Remove(combinedDropOff);
                     }
                     toremove.Clear();
                 }
