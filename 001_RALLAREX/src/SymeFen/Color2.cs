@@ -14,7 +14,7 @@ namespace SymeFen
             // Each channel is one byte of the packed value divided by 255. For 0x80FF0000, A =
             // 128/255 ≈ 0.502, R = 1, G = 0 and B = 0. A negative int sign-extends when shifted,
             // but the 0xff mask keeps only the low byte, so the result matches the uint overload.
-            Func<int, int> f = offset => (int)(hex >> offset & 0xff);
+            Func<int, int> f = offset => hex >> offset & 0xff;
             return new Color2()
             {
                 A = f(24) / 255.0,

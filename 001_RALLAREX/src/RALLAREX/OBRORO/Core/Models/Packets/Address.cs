@@ -11,9 +11,9 @@ namespace RALLAREX.OBRORO.Core.Models.Packets
         public long Latitude { get; set; }
         public long Longitude { get; set; }
         [JsonIgnore]
-        public double LatitudeFixed { get { return ((double)Latitude) / 1000000.0; } }
+        public double LatitudeFixed { get { return Latitude / 1000000.0; } }
         [JsonIgnore]
-        public double LongitudeFixed { get { return ((double)Longitude) / 1000000.0; } }
+        public double LongitudeFixed { get { return Longitude / 1000000.0; } }
         [JsonIgnore]
         public string AsCoordinatesString { get { return (Latitude/1000000.0).ToString(CultureInfo.InvariantCulture) + "," + (Longitude/1000000.0).ToString(CultureInfo.InvariantCulture); } }
         
