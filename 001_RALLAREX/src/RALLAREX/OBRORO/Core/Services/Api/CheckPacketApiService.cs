@@ -36,25 +36,25 @@ namespace RALLAREX.OBRORO.Core.Services.Api
             AddCustomHeader(new KeyValuePair<string, string>("PacketID", packetID));
 
             _requestInProgress = true;
-            var setP = await ApiClient.Get(url, false);
+            var returnValue = await ApiClient.Get(url, false);
             _requestInProgress = false;
 
             try
             {
-                if (setP.Error != null)
+                if (returnValue.Error != null)
                 {
-                    if (!ExceptionIsKnown(setP.Error))
+                    if (!ExceptionIsKnown(returnValue.Error))
                     {
-                        TrackAnalyticsException(setP.Error, url, HttpMethod.Get.ToString());
+                        TrackAnalyticsException(returnValue.Error, url, HttpMethod.Get.ToString());
                     }
-                    return new EntityResultArgs<string>(setP.Error);
+                    return new EntityResultArgs<string>(returnValue.Error);
                 }
 
-                return new EntityResultArgs<string>(setP.Result);
+                return new EntityResultArgs<string>(returnValue.Result);
             }
             finally
             {
-                TrackAnalyticsApiEnd(trackHandle, url, HttpMethod.Get.ToString(), setP.Result, new Dictionary<string, string> { { "PacketID", packetID } });
+                TrackAnalyticsApiEnd(trackHandle, url, HttpMethod.Get.ToString(), returnValue.Result, new Dictionary<string, string> { { "PacketID", packetID } });
             }
         }
         

@@ -20,24 +20,24 @@ namespace RALLAREX.OBRORO.Core.Services.Api
 
             AddCustomHeaders(customHeaders);
 
-            var setP = await ApiClient.Post(url, packet);
+            var returnValue = await ApiClient.Post(url, packet);
 
             try
             {
-                if (setP.Error != null)
+                if (returnValue.Error != null)
                 {
-                    if (!ExceptionIsKnown(setP.Error))
+                    if (!ExceptionIsKnown(returnValue.Error))
                     {
-                        TrackAnalyticsException(setP.Error, url, HttpMethod.Post.ToString());
+                        TrackAnalyticsException(returnValue.Error, url, HttpMethod.Post.ToString());
                     }
-                    return new EntityResultArgs<string>(setP.Error);
+                    return new EntityResultArgs<string>(returnValue.Error);
                 }
 
-                return new EntityResultArgs<string>(setP.Result);
+                return new EntityResultArgs<string>(returnValue.Result);
             }
             finally
             {
-                TrackAnalyticsApiEnd(trackHandle, url, HttpMethod.Post.ToString(), setP.Result, new Dictionary<string, string> { { "PacketID", packetID } });
+                TrackAnalyticsApiEnd(trackHandle, url, HttpMethod.Post.ToString(), returnValue.Result, new Dictionary<string, string> { { "PacketID", packetID } });
             }
         }
         
