@@ -271,9 +271,9 @@ namespace RALLAREX.OBRORO.Core.Services
                         {
                             var packetData = sendQueueItem.Packet;
 
-                            var base2 = new SigninRequestPacket();
+                            var headersPacket = new SigninRequestPacket();
 
-                            var result = await ApiService.PostPacket(packetData, base2.GetRequestEnvelopeForHeaders(), sendQueueItem.UriPart, sendQueueItem.ID.ToString());
+                            var result = await ApiService.PostPacket(packetData, headersPacket.GetRequestEnvelopeForHeaders(), sendQueueItem.UriPart, sendQueueItem.ID.ToString());
                             var waitMilliseconds = 0;
                             var retryCount = 0;
 
