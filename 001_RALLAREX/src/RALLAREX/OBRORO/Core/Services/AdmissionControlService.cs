@@ -16,9 +16,9 @@ namespace RALLAREX.OBRORO.Core.Services
        
             packet.Body.Serial = serial;
 
-            var _postPacketService = SimpleIoc.Default.GetInstance<PostPacketService>();
+            var postPacketService = SimpleIoc.Default.GetInstance<PostPacketService>();
 
-            var responseString = await _postPacketService.SendPacket<AdmissionControlRequestPacket, AdmissionControlRequestBody>(packet);
+            var responseString = await postPacketService.SendPacket<AdmissionControlRequestPacket, AdmissionControlRequestBody>(packet);
 
             try
             {
@@ -30,7 +30,7 @@ namespace RALLAREX.OBRORO.Core.Services
                 }
                 else
                 {
-                    LastApiException = _postPacketService.LastApiException;
+                    LastApiException = postPacketService.LastApiException;
                     return null;
                 }
             }
