@@ -135,7 +135,7 @@ namespace RALLAREX.OBRORO.Core.Services
         /// <summary>
         /// Requests location support
         /// </summary>
-        public void RequestionLocationSupport()
+        public void RequestLocationSupport()
         {
             _GpsService.LocationEnabledChanged -= LocationEnabledChangedHandler;
             _isMonitoringLocation = false;
