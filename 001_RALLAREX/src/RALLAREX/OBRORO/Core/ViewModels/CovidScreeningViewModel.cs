@@ -45,8 +45,8 @@ namespace RALLAREX.OBRORO.Core.ViewModels
                         var notification = new MessageToDispatchSynchronous();
                         notification.Body.Message = "**WARNING** Driver has indicated that they have had contact with COVID-19. Please follow up with them immediately!";
                         notification.Body.MessageType = MessageToDispatchType.DRIVER;
-						var isSent = await PostPacketService.SendPacket<MessageToDispatch, MessageToDispatchBody>(notification);
-                        if (string.IsNullOrEmpty(isSent))
+						var response = await PostPacketService.SendPacket<MessageToDispatch, MessageToDispatchBody>(notification);
+                        if (string.IsNullOrEmpty(response))
                         {
 							await SimpleIoc.Default.GetInstance<IMDDDialogService>().ShowMessage("LanvaTo has been notified and will be following up shortly", "LanvaTo Notified", "OK");
 							LogoutFromSystem();

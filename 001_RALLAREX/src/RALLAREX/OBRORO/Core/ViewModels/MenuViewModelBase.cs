@@ -117,8 +117,8 @@ namespace RALLAREX.OBRORO.Core.ViewModels
 						var mtd = new MessageToDispatch();
 						mtd.Body.Message = "";
 						mtd.Body.MessageType = MessageToDispatchType.RTT;
-						var messageGuid = await PostPacketService.SendPacket(mtd);
-						if ((PostPacketService.LastApiException == null) && string.IsNullOrEmpty(messageGuid))
+						var response = await PostPacketService.SendPacket(mtd);
+						if ((PostPacketService.LastApiException == null) && string.IsNullOrEmpty(response))
 						{
 							AddToErrorMessageListCommon(null, 1); // 1 and 2 is RTT, 3 and 4 is incident
 							IsMenuOpen = false;
@@ -163,8 +163,8 @@ namespace RALLAREX.OBRORO.Core.ViewModels
 			var mtd = new MessageToDispatch();
 			mtd.Body.Message = "";
 			mtd.Body.MessageType = MessageToDispatchType.INCIDENT;
-			var messageGuid = await PostPacketService.SendPacket(mtd);
-			if ((PostPacketService.LastApiException == null) && string.IsNullOrEmpty(messageGuid))
+			var response = await PostPacketService.SendPacket(mtd);
+			if ((PostPacketService.LastApiException == null) && string.IsNullOrEmpty(response))
 			{
 				AddToErrorMessageListCommon(null, 3); // 3 and 4 is incident, 1 and 2 is RTT
 				IsMenuOpen = false;

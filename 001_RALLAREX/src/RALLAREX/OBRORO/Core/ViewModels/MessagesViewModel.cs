@@ -91,7 +91,7 @@ namespace RALLAREX.OBRORO.Core.ViewModels
 					var packet = new MessageToDispatch();
 					packet.Body.Message = TextMessage;
 					packet.Body.MessageType = MessageToDispatchType.DRIVER;
-					var messageGuid = await PostPacketService.SendPacket(packet);
+					await PostPacketService.SendPacket(packet);
 					var messageItem = DatabaseService.MessageTable.AddMessageToDispatchToTable(packet);
 					Messages.Add(new MessageItemViewModel() {MessageItem = messageItem});
 					TextMessage = string.Empty;
