@@ -107,9 +107,9 @@ namespace RALLAREX.OBRORO.Core.ViewModels
                         Analytics.Checkpoint("MoreTappedCommand", new Dictionary<string, string> { { "passengerTripStopPU_ID", item.PassengerTripStopID.ToString() } });
                         if (item.StopStatus == StopStatusType.Completed || !item.IsEnabled) return;
 
-                        var serviceLocator = SimpleIoc.Default.GetInstance<PassengerTripStopDetailsViewModel>();
-                        serviceLocator.PassengerTripStopPU = item;
-                        serviceLocator.VehicleTripStopItem = VehicleTripStopItem;
+                        var detailsViewModel = SimpleIoc.Default.GetInstance<PassengerTripStopDetailsViewModel>();
+                        detailsViewModel.PassengerTripStopPU = item;
+                        detailsViewModel.VehicleTripStopItem = VehicleTripStopItem;
                         NavigationService.NavigateTo("PassengerTripStopDetailsView");
                     }));
             }
@@ -127,9 +127,9 @@ namespace RALLAREX.OBRORO.Core.ViewModels
                         Analytics.Checkpoint("DropOffDetailsTappedCommand", new Dictionary<string, string> { { "passengerTripStopDO_ID", item.PassengerTripStopID.ToString() } });
                         if (item.StopStatus == StopStatusType.Completed || !item.IsEnabled) return;
 
-                        var serviceLocator = SimpleIoc.Default.GetInstance<PassengerTripStopDetailsViewModel>();
-                        serviceLocator.PassengerTripStopDO = item;
-                        serviceLocator.VehicleTripStopItem = VehicleTripStopItem;
+                        var detailsViewModel = SimpleIoc.Default.GetInstance<PassengerTripStopDetailsViewModel>();
+                        detailsViewModel.PassengerTripStopDO = item;
+                        detailsViewModel.VehicleTripStopItem = VehicleTripStopItem;
                         NavigationService.NavigateTo("PassengerTripStopDetailsView");
                     }));
             }
