@@ -147,10 +147,10 @@ namespace RALLAREX.OBRORO.Core.ViewModels
 
         private async void AutoNavigateBack(PassengerTripStopPU item)
         {
-            var myVehicleTripStop = SimpleIoc.Default.GetInstance<MainViewModel>().CurrentCallInformation;
-            if (myVehicleTripStop != null)
+            var callInformation = SimpleIoc.Default.GetInstance<MainViewModel>().CurrentCallInformation;
+            if (callInformation != null)
             {
-                foreach (var stop in myVehicleTripStop.Body.VehicleTrip.VehicleTripStops)
+                foreach (var stop in callInformation.Body.VehicleTrip.VehicleTripStops)
                 {
                     if (stop.PassengerTripStopPUs.Find(d => d.PassengerTripStopID == item.PassengerTripStopID) != null)
                     {
@@ -169,10 +169,10 @@ namespace RALLAREX.OBRORO.Core.ViewModels
 
         private async void AutoNavigateBack(PassengerTripStopDO item)
         {
-            var myVehicleTripStop = SimpleIoc.Default.GetInstance<MainViewModel>().CurrentCallInformation;
-            if (myVehicleTripStop != null)
+            var callInformation = SimpleIoc.Default.GetInstance<MainViewModel>().CurrentCallInformation;
+            if (callInformation != null)
             {
-                foreach (var stop in myVehicleTripStop.Body.VehicleTrip.VehicleTripStops)
+                foreach (var stop in callInformation.Body.VehicleTrip.VehicleTripStops)
                 {
                     if (stop.PassengerTripStopDOs.Find(d => d.PassengerTripStopID == item.PassengerTripStopID) != null)
                     {
