@@ -232,9 +232,9 @@ namespace RALLAREX.OBRORO.Core.ViewModels
             UnreadMessageToDriverCount = DatabaseService.MessageTable.UnReadMessageCount;
         }
 
-        private void CallOfferActiveHandler(CallOfferActiveMessage obj)
+        private void CallOfferActiveHandler(CallOfferActiveMessage message)
         {
-            IsCallOfferActive = obj.IsActive;
+            IsCallOfferActive = message.IsActive;
         }
         #endregion MessageHandler
     }
