@@ -507,7 +507,7 @@ namespace RALLAREX.OBRORO.Core.ViewModels
 
                 var vehicleTripStops = new List<TripStopViewModel>();
                 var source = CurrentCallInformation.Body.VehicleTrip.VehicleTripStops;
-                if (source != null && source != null)
+                if (source != null)
                 {
                     for (int i = 0; i < source.Count; i++)
                     {
