@@ -111,9 +111,9 @@ namespace RALLAREX.OBRORO.Forms.Services
             return tcs;
         }
 
-        private async Task<TaskCompletionSource<bool>> CreateAndShowPopup(string title, string message, string cancelText, string okText, Action<bool> afterHideCallbackWithResponse = null)
+        private async Task<TaskCompletionSource<bool>> CreateAndShowPopup(string title, string message, string confirmText, string cancelText, Action<bool> afterHideCallbackWithResponse = null)
         {
-            var msgView = new TwoButtonMessageView(title, message, cancelText,okText);
+            var msgView = new TwoButtonMessageView(title, message, confirmText,cancelText);
             var popup = new MessagePopupPage(false, msgView);
 
             var tcs = CreateTCS(popup, msgView, afterHideCallbackWithResponse);
