@@ -51,14 +51,14 @@ namespace RALLAREX.OBRORO.Forms.Services
         private MessagePopupPage CreateView()
         {
             var deviceInfo = SimpleIoc.Default.GetInstance<SymeFen.DeviceInfo>();
-            var loadingView = new GpsDisabledView
+            var gpsDisabledView = new GpsDisabledView
             {
                 OpenSettingsClickedCommand = new Xamarin.Forms.Command(() => {
                     AppInfo.ShowSettingsUI();
                 }),
                 Text = "GPS not enabled. " + deviceInfo.ApplicationName + " will not function until it is enabled."
             };
-            return new MessagePopupPage(false, loadingView);
+            return new MessagePopupPage(false, gpsDisabledView);
         }
 
         public void Dispose()
