@@ -38,7 +38,7 @@ namespace RALLAREX.OBRORO.Forms.Converters
                     { "Url", url }
                });
 
-                await ((IDialogService)SimpleIoc.Default.GetInstance<IMDDDialogService>()).ShowError("Unable to open url", "Open url error", "OK", null);
+                await SimpleIoc.Default.GetInstance<IMDDDialogService>().ShowError("Unable to open url", "Open url error", "OK", null);
             }
         }
 

@@ -48,7 +48,7 @@ namespace RALLAREX.OBRORO.Forms.Views.Popups
 
             if (hasError)
             {
-                await ((IDialogService)SimpleIoc.Default.GetInstance<IMDDDialogService>()).ShowError("Unable to open update link, please call dispatch", "Error", "OK", null);
+                await SimpleIoc.Default.GetInstance<IMDDDialogService>().ShowError("Unable to open update link, please call dispatch", "Error", "OK", null);
             }
         }
     }
