@@ -16,7 +16,6 @@ using SymeFen.Core.Interfaces;
 using System.Threading.Tasks;
 using RALLAREX.OBRORO.Forms.Models;
 using RALLAREX.OBRORO.Forms.Views;
-using System.Collections.Generic;
 using RALLAREX.OBRORO.Forms.Extensions;
 using RALLAREX.OBRORO.Core.Core.Interfaces;
 
