@@ -7,8 +7,8 @@ namespace RALLAREX.OBRORO.Forms.Views.Popups
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class TwoButtonMessageView : ContentView
     {
-        public Action? LeftButtonClicked { get; set; }
-        public Action? RightButtonClicked { get; set; }
+        public Action LeftButtonClicked { get; set; }
+        public Action RightButtonClicked { get; set; }
 
         public TwoButtonMessageView(string title, string body, string rightButtonText, string leftButtonText)
         {
