@@ -2,9 +2,10 @@ namespace RALLAREX.OBRORO.Forms.Views.Popups {
     using System;
     using Xamarin.Forms;
     using Xamarin.Forms.Xaml;
+    using Rg.Plugins.Popup.Pages;
     
-    [Xamarin.Forms.Xaml.XamlCompilationAttribute(Xamarin.Forms.Xaml.XamlCompilationOptions.Compile)]
-        public partial class MessagePopupPage : global::Rg.Plugins.Popup.Pages.PopupPage {
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class MessagePopupPage : PopupPage {
         
         public Action CloseClicked { get; set; }
         
