@@ -32,7 +32,7 @@ namespace RALLAREX.OBRORO.Forms.Controls
 
         private void ViewModel_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            if (e.PropertyName == nameof(RALLAREX.OBRORO.Core.ViewModels.MainViewModel.IsCallOfferActive))
+            if (e.PropertyName == nameof(MainViewModel.IsCallOfferActive))
             {
                 HandleIsCallOfferActive();
             }
