@@ -7,8 +7,7 @@ namespace RALLAREX.OBRORO.Forms.Extensions
     {
         public static Style GetStyle(this Application app, string styleName)
         {
-            var style = app.Resources.Where(t => t.Key == styleName).Select(t => t.Value).SingleOrDefault() as Style;
-            return style;
+            return app.Resources.Where(t => t.Key == styleName).Select(t => t.Value).SingleOrDefault() as Style;
         }
 
         public static Color GetColor(this Application app, string colorName)
